@@ -1,0 +1,26 @@
+using System;
+
+namespace gob
+{
+	/// <summary>
+	/// Helpers for the point lists of the text-geometry format
+	/// </summary>
+	public class GOBPointArray
+	{
+		/// <summary>
+		/// Reads "a,b,c" into three numbers; false when the text is not three numbers
+		/// </summary>
+		public static bool ParsePoint3(string s, ref float a, ref float b, ref float c)
+		{
+			string[] parts = s.Split(',');
+			float x, y, z;
+			if (parts.Length != 3 || !float.TryParse(parts[0], out x) || !float.TryParse(parts[1], out y)
+				|| !float.TryParse(parts[2], out z))
+				return false;
+			a = x;
+			b = y;
+			c = z;
+			return true;
+		}
+	}
+}
