@@ -45,6 +45,29 @@ namespace CAM
         private string _CustomMOPFooter;
         private string _CustomFileHeader;
         private string _CustomFileFooter;
+
+        /// <summary>
+        /// The fields take the values their DefaultValue attributes state
+        /// </summary>
+        public MachiningOptions()
+        {
+            _ShowToolpaths = true;
+            _ToolpathVisiblility = ToolpathShowOptions.All;
+            _ToolpathLayerShow = ToolpathLayerShowOptions.Top;
+            _CutOrdering = CutOrderingOption.LevelFirst;
+            _DistanceMode = gob.GCodeFile.DistanceModes.Incremental;
+            _NumberFormat = "0.#####";
+            _Tolerance = 0.01f;
+            _InsideOutside = InsideOutside.Outside;
+            _MillingDirection = MillingDirectionOptions.Conventional;
+            _SpindleDirection = SpindleDirection.CW;
+            _GCodeOrigin = GCodeOriginOption.DrawingOrigin;
+            _CustomMOPHeader = "";
+            _CustomMOPFooter = "";
+            _CustomFileHeader = "";
+            _CustomFileFooter = "M05|M30";
+        }
+
 		[System.ComponentModel.DefaultValue(true), System.ComponentModel.Category("Toolpath Visibility")]
 		public bool ShowToolpaths
 		{

@@ -507,7 +507,7 @@ namespace CAM
             // The polyline is reversed so its direction suits the cut: conventional keeps it with
             // the spindle direction when inside and against it when outside, and climb does the
             // opposite. A shape or spindle of Unknown direction is left as drawn.
-            if (p.Direction != PolyLineDirection.Unknown && SpindleDirection != SpindleDirection.Unknown)
+            if (p.Direction != Geom.RotationDirection.Unknown && SpindleDirection != SpindleDirection.Off)
             {
                 if (MillingDirection == MillingDirectionOptions.Conventional)
                 {
@@ -830,12 +830,12 @@ namespace CAM
                         p.Closed = path.Closed;
                         foreach(PolyLineItem item in path.Points)
                         {
-                            var newItem = new PolyLineItem(item.Point.X, item.Point.Y, zLayer, item.Bulge);
+                            var newItem = new PolyLineItem(new Geom.Point3F(item.Point.X, item.Point.Y, zLayer), item.Bulge);
                             p.Points.Add(newItem);
                         }
                         p.Paint(gv.XFormMatrix, g, arcpen, linepen);
                     }
-                    if (gv.GOBFile.MachiningOptions.ToolpathLayerShow == ToolpathLayerShow.FinalOnly)
+                    if (gv.GOBFile.MachiningOptions.ToolpathLayerShow == ToolpathLayerShowOptions.Top)
                         break;
                 }
             }
