@@ -17,13 +17,4 @@ namespace gob
 		public Int16 gmCellIncX;
 		public Int16 gmCellIncY;
 	}
-
-	/// <summary>
-	/// A 16.16 fixed-point number: the fraction comes first, then the integer part.
-	/// </summary>
-	internal struct FIXED
-	{
-		public Int16 fract;
-		public Int16 value;
-	};
 }

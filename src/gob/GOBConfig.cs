@@ -357,7 +357,7 @@ namespace gob
 			{
 				// The user configuration is stored under the user's home folder. It is read in
 				// preference to the global file next to the executable.
-				return Environment.ExpandEnvironmentVariables( "%HOMEDRIVE%%HOMEPATH%GOB\\gob.config");
+				return Environment.ExpandEnvironmentVariables( "%HOMEDRIVE%%HOMEPATH%\\GOB\\gob.config");
 			}
 		}
 

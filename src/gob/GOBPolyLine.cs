@@ -8,67 +8,6 @@ namespace gob {
 #region Serialization
 
     /// <summary>
-    /// serialization class for polyline
-    /// </summary>
-    public struct PolyLineItem {
-        /// <summary>
-        /// point of the vertex
-        /// </summary>
-        public Geom.Point3F Point;
-        /// <summary>
-        /// bulge for the vertex
-        /// </summary>
-        public float Bulge;
-
-        /// <summary>
-        /// true if this item is undefined
-        /// </summary>
-        public bool IsUndefined {
-            get {
-                if (Point.IsUndefined) return true;
-                if (float.IsNaN(Bulge)) return true;
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// default constructor for PolyLineItem
-        /// </summary>
-        /// <param name="p">point</param>
-        /// <param name="b">bulge</param>
-        public PolyLineItem(Geom.Point3F p, float b) {
-            Point = p;
-            Bulge = b;
-        }
-
-        /// <summary>
-        /// default constructor for PolyLineItem
-        /// </summary>
-        /// <param name="p2">2D point with zero Z</param>
-        /// <param name="b">bulge</param>
-        public PolyLineItem(Geom.Point2F p2, float b) {
-            Point = new Geom.Point3F(p2, 0f);
-            Bulge = b;
-        }
-
-        /// <summary>
-        /// constructor for PolyLineItem
-        /// </summary>
-        /// <param name="p">point</param>
-        /// <param name="z">height of the 2d point</param>
-        /// <param name="b">bulge</param>
-        public PolyLineItem(Geom.Point2F p, float z, float b) {
-            Point = new Geom.Point3F(p, z);
-            Bulge = b;
-        }
-
-        /// <summary>
-        /// undefined singleton
-        /// </summary>
-        public static PolyLineItem Undefined = new PolyLineItem(Geom.Point3F.Undefined, float.NaN);
-    }
-
-    /// <summary>
     /// a PolyLineItemList (used in XML serialization)
     /// </summary>
     public class PolyLineItemList : CollectionBase {

@@ -664,9 +664,8 @@ namespace gob
 			sp.Weights = (float[]) Weights.Clone();
 			sp.StartTangent = StartTangent;
 			sp.EndTangent = EndTangent;
-			sp.Layer = Layer;
+			sp.Parent = Parent;
 			sp.Degree = Degree;
-			sp.Color = Color;
 			return sp;
 		}
 		#endregion

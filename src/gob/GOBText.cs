@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
-using gob.Geom;
+using Geom;
 	
 namespace gob
 {

@@ -63,6 +63,21 @@ namespace gob {
                 }
             }
         }
+        public GeometryView() {
+            this.InitializeComponent();
+            this.ContextMenu = this.contextMenu1;
+            this.SelectedPrimitives = new GOBPrimitiveList();
+            this.XFormMatrix = new Matrix4x4F();
+            // The X, Y and Z axes, each a line of 10 units from the origin.
+            this._axis = new Point3FArray();
+            this._axis.Add(new Point3F(0f, 0f, 0f));
+            this._axis.Add(new Point3F(10f, 0f, 0f));
+            this._axis.Add(new Point3F(0f, 0f, 0f));
+            this._axis.Add(new Point3F(0f, 10f, 0f));
+            this._axis.Add(new Point3F(0f, 0f, 0f));
+            this._axis.Add(new Point3F(0f, 0f, 10f));
+            this.m_zoom = 1f;
+        }
         protected override void Dispose(bool disposing) {
             if (disposing && (this.components != null)) {
                 this.components.Dispose();

@@ -19,6 +19,27 @@ namespace gob
 			Point = p; Bulge = bulge;
 		}
 
+		/// <summary>
+		/// default constructor for PolyLineItem
+		/// </summary>
+		/// <param name="p2">2D point with zero Z</param>
+		/// <param name="b">bulge</param>
+		public PolyLineItem(Geom.Point2F p2, float b) {
+			Point = new Geom.Point3F(p2, 0f);
+			Bulge = b;
+		}
+
+		/// <summary>
+		/// constructor for PolyLineItem
+		/// </summary>
+		/// <param name="p">point</param>
+		/// <param name="z">height of the 2d point</param>
+		/// <param name="b">bulge</param>
+		public PolyLineItem(Geom.Point2F p, float z, float b) {
+			Point = new Geom.Point3F(p, z);
+			Bulge = b;
+		}
+
 		static public PolyLineItem Undefined {
 			get { return new PolyLineItem(Point3F.Undefined,float.NaN); }
 		}

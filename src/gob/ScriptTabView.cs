@@ -400,7 +400,7 @@ namespace gob {
 			nd.DetectUrls=false;
 			nd.ScriptLanguage=lang;
 			// The caption is taken before any file is opened into the editor.
-			TabPage tp=new TabPage(nd.Caption);
+			TabPage tp=new TabPage(((IDataEdit)nd).Caption);
 			tp.Controls.Add(nd);
 			Tabs.TabPages.Add(tp);
 			Tabs.SelectedTab=tp;

@@ -31,6 +31,8 @@ namespace gob
 		{
             ScriptLanguage = ScriptLanguages.Unspecified;
             InitializeComponent();
+            InitialiseContextMenu();
+            this.ContextMenu = TextEditContextMenu;
 
             m_Caption = null;
 			m_Filename = null;
@@ -385,6 +387,7 @@ namespace gob
 
         private void TextStyle_Click(object sender, EventArgs e)
         {
+            EditTextStyle();
         }
 
         public void EditTextStyle()

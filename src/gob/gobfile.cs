@@ -143,7 +143,7 @@ namespace gob
                 using (Pen penMove = new Pen(Color.FromArgb(0, 128, 50), 0F))
                     foreach (MachineOp s in this.MachineOps)
                     {
-                        if (MachiningOptions.ToolpathVisiblility == MachiningOptions.ToolpathVisibilityOptions.ShowAll || ThisApplication.ObjectProperties.SelectedObject == s)
+                        if (MachiningOptions.ToolpathVisiblility == ToolpathShowOptions.All || ThisApplication.ObjectProperties.SelectedObject == s)
                             s.Paint(gv, g, penMove, penD3, (ThisApplication.ObjectProperties.SelectedObject == s));
                     }
             }
