@@ -504,7 +504,7 @@ namespace gob
 								for(int o = 0; o < ret; )
 								{
 									// this should always be a TTPOLYGONHEADER
-									TTPOLYGONHEADER polygonheader = (TTPOLYGONHEADER)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + o),typeof(TTPOLYGONHEADER));
+									TTPOLYGONHEADER polygonheader = (TTPOLYGONHEADER)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + o),typeof(TTPOLYGONHEADER));
 									int cx = polygonheader.pfxStart.x.value;
 									int cy = polygonheader.pfxStart.y.value;
 									pa = new Point3FArray();			// new polyline in arbitrary network color
@@ -520,12 +520,12 @@ namespace gob
 									{
 										// this should always be a TTPOLYCURVEHEADER
 										// The curve header is followed within the memory block by (header.cpfx * POINTFX) 
-										TTPOLYCURVEHEADER header = (TTPOLYCURVEHEADER)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + o),typeof(TTPOLYCURVEHEADER));
+										TTPOLYCURVEHEADER header = (TTPOLYCURVEHEADER)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + o),typeof(TTPOLYCURVEHEADER));
 										o += polygoncurveoffset;
 										POINTFX[] apoints = new POINTFX[header.cpfx];		// holds vectors in memory block
 										for(int i = 0; i < header.cpfx; i++)
 										{
-											apoints[i] = (POINTFX)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt32() + o),typeof(POINTFX));
+											apoints[i] = (POINTFX)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + o),typeof(POINTFX));
 											o += pointfxoffset;
 										}
 										if(header.wType == TT_PRIM_LINE)	// PolyLine is basically a series of lines
