@@ -237,7 +237,8 @@ namespace gob
 					rad *= pScale.X;
 					float start = ent.GetFloat (50, 0f);
 					float end = ent.GetFloat (51, 0f);
-					gob.Add (new GOBArc(p1, rad, start, end - start));
+					// DXF arcs run counter-clockwise from 50 to 51
+					gob.Add (new GOBArc(p1, rad, start, end < start ? end - start + 360 : end - start));
 					break;
 				case "CIRCLE":
 					p1 = ent.GetPoint3F ();
@@ -1405,8 +1406,9 @@ namespace gob
 			WriteString(tw, 8, layername);
 			WritePoint3F(tw, 10, arc.Point);
 			WriteFloat(tw, 40, arc.Radius);
-			WriteFloat(tw, 50, arc.Start);
-			WriteFloat(tw, 51, arc.Start+arc.Sweep);
+			// DXF arcs run counter-clockwise, so a clockwise arc is written from its end
+			WriteFloat(tw, 50, arc.Sweep < 0 ? arc.Start+arc.Sweep : arc.Start);
+			WriteFloat(tw, 51, arc.Sweep < 0 ? arc.Start : arc.Start+arc.Sweep);
 		}
 
 		protected void WriteEntityText(TextWriter tw, GOBText text, string layername)
@@ -1450,7 +1452,7 @@ namespace gob
 				WriteFloat (tw, 50, text.Rotate);
 			}
 			WriteInt (tw, 72, align_h);
-			if (align_h != 0)
+			if ((align_h != 0) || (align_v != 0))
 			{
 				WritePoint3F (tw, 11, text.P1);
 			}

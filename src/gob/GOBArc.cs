@@ -313,7 +313,7 @@ namespace gob
 			{
 				if(Sweep>360-start)
 					max.X = Point.X+Radius;
-				if((start < 180 && Sweep > 180-start) || (start > 180 && Sweep>start-180))
+				if((start < 180 && Sweep > 180-start) || (start > 180 && Sweep > 540-start))
 					min.X = Point.X-Radius;
 				if((start < 90 && Sweep > 90-start) ||
 					(start > 90 && Sweep > 450-start))

@@ -181,12 +181,12 @@ namespace gob
 					float r = 0f, g = 0f, b = 0f;
 					if (GOBPointArray.ParsePoint3(tokenval,ref r,ref g,ref b))
 					{
-						// Each component is scaled by 4095 and capped at 255, so 0.05 gives 205
-						// and anything from about 0.062 upward gives 255.
+						// Each component is a fraction scaled to 0..255 and capped at 255, so
+						// 0.05 gives 13.
 						Color = System.Drawing.Color.FromArgb(
-							(int)Math.Min(255, r * 4095f + 0.5),
-							(int)Math.Min(255, g * 4095f + 0.5),
-							(int)Math.Min(255, b * 4095f + 0.5));
+							(int)Math.Min(255, r * 255f + 0.5),
+							(int)Math.Min(255, g * 255f + 0.5),
+							(int)Math.Min(255, b * 255f + 0.5));
 					} else {
 						errs.AppendFormat("Line={0} : unrecognised parameter {1}\n", linenum, token);
 						return false;

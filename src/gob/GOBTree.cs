@@ -124,12 +124,12 @@ namespace gob
 
 				foreach( GOBPrimitive prim in layer.Primitives )
 				{
-					// The label is the type name with a leading "cambam." and then "GOB" removed,
-					// e.g. "cambam.GOBCircle" with ID 4 gives "Circle (4)".
+					// The label is the type name with a leading "gob." and then "GOB" removed,
+					// e.g. "gob.GOBCircle" with ID 4 gives "Circle (4)".
 					string name = prim.GetType().ToString();
-					if( name.StartsWith("cambam.") )
+					if( name.StartsWith("gob.") )
 					{
-						name = name.Substring(7, name.Length - 7);
+						name = name.Substring(4, name.Length - 4);
 					}
 					if( name.StartsWith("GOB") )
 					{

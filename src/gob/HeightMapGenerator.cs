@@ -172,7 +172,7 @@ namespace gob
 
 						if( Invert )
 						{
-							imgZ = Zmax - imgZ;
+							imgZ = Zmax + Zmin - imgZ;
 						}
 						
 						// Y is flipped because bitmap row 0 is the top, so it lands at YSz.
@@ -196,7 +196,7 @@ namespace gob
 
 						if( Invert )
 						{
-							imgZ = Zmax - imgZ;
+							imgZ = Zmax + Zmin - imgZ;
 						}
 						
 						Points.Add( new Point3F(imgX, YSz-imgY, imgZ ) );

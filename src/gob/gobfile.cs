@@ -104,11 +104,10 @@ namespace gob
                 {
                     if(gp.GetType().Equals(typeof(GOBLayer)))
                     {                      
-                        // A repeated layer line switches back to the existing layer only if its
-                        // name matches; the parsed object becomes active either way.
+                        // A repeated layer line switches back to the existing layer.
                         if(!HasLayer(((GOBLayer)gp).Name))
                             this.Layers.Add((GOBLayer)gp);
-                        ActiveLayer = ((GOBLayer)gp);
+                        SetActiveLayer(((GOBLayer)gp).Name);
                     }
                     else
                     {
@@ -412,7 +411,7 @@ namespace gob
             _Activelayer = new GOBLayer("Default");
             Layers.Add(_Activelayer);
             m_Filename = null;
-            Name = "Unititled";
+            Name = "Untitled";
             this.Scale = GOBConfig.Defaults.DocScale;
             // OnModified raises the event, then the flag is cleared so a fresh document is not
             // reported as changed.
@@ -592,7 +591,7 @@ namespace gob
             this.ClearAll();
             try
             {
-                this.SuspendEvents = false;
+                this.SuspendEvents = true;
                 // These three layers must exist before any SetActiveLayer call below, which throws
                 // on a missing name.
                 this.CreateLayer("Linear");
