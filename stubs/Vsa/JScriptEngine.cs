@@ -33,9 +33,10 @@ namespace Microsoft.JScript.Vsa
 				_script = Engine.PrepareScript(source);
 				return true;
 			}
-			catch(ParseErrorException e)
+			catch(Exception e) when((e as ParseErrorException ?? e.InnerException as ParseErrorException) != null)
 			{
-				ReportError(e.LineNumber, e.Description);
+				ParseErrorException pe = e as ParseErrorException ?? (ParseErrorException)e.InnerException;
+				ReportError(pe.LineNumber, pe.Description);
 				return false;
 			}
 		}

@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+using Xunit;
+
+namespace gob.Tests
+{
+  public class ScriptTests
+  {
+    static GOBFile NewDoc()
+    {
+      ThisApplication.TextLogger = new ListBox();
+      GOBFile f = new GOBFile();
+      f.NewFile();
+      return f;
+    }
+
+    static bool RunJScript(GOBFile f, string text)
+    {
+      JScriptHost.Initialise("gob://scripts.example/JScriptHost" + DateTime.Now.Ticks, "gob");
+      JScriptHost.Instance.ScriptHeader = "import System;\r\nimport gob;\r\nimport System.Drawing;\r\nimport Geom;\r\nvar PI = Math.PI;\r\n";
+      JScriptHost.Instance.AddReference("System.Drawing.dll");
+      JScriptHost.Instance.CurrentGOB = f;
+      if (!JScriptHost.Instance.AddScript(text)) return false;
+      JScriptHost.Instance.RunScript();
+      return true;
+    }
+
+    static bool RunVBScript(GOBFile f, string text)
+    {
+      VBScriptHost.Initialise("gob://scripts.example/VBScriptHostEngine" + DateTime.Now.Ticks, "gob");
+      VBScriptHost.Instance.ScriptHeader = "option strict off\r\nImports System\r\nImports gob\r\nImports System.Drawing\r\nImports Geom\r\n";
+      VBScriptHost.Instance.AddReference("System.Drawing.dll");
+      VBScriptHost.Instance.CurrentGOB = f;
+      if (!VBScriptHost.Instance.AddScript(text)) return false;
+      VBScriptHost.Instance.RunScript();
+      return true;
+    }
+
+    [Fact]
+    public void JavascriptAddsShapesToTheDocument()
+    {
+      GOBFile f = NewDoc();
+      Assert.True(RunJScript(f, "var r = 2 * PI;\ndoc.Add(new GOBCircle(new Point3F(1, 2, 0), r));\ndoc.Add(new GOBLine(new Point3F(0,0,0), new Point3F(5,5,0)));"));
+      Assert.Equal(2, f.ActiveLayer.Primitives.Count);
+      Assert.Equal((float)(4 * Math.PI), ((GOBCircle)f.ActiveLayer.Primitives[0]).Diameter, 4);
+    }
+
+    [Fact]
+    public void JavascriptSyntaxErrorIsLoggedWithTheScriptsLine()
+    {
+      GOBFile f = NewDoc();
+      Assert.False(RunJScript(f, "var a = 1;\nvar b = ;"));
+      Assert.StartsWith("Line=2 - ", (string)ThisApplication.TextLogger.Items[0]);
+    }
+
+    [Fact]
+    public void VBScriptAddsShapesToTheDocument()
+    {
+      GOBFile f = NewDoc();
+      Assert.True(RunVBScript(f, "Sub main()\r\n  doc.Add(new GOBCircle(new Point3F(1, 2, 0), PI))\r\nEnd Sub"));
+      Assert.Equal((float)(2 * Math.PI), ((GOBCircle)f.ActiveLayer.Primitives[0]).Diameter, 4);
+    }
+
+    [Fact]
+    public void VBScriptErrorIsLoggedWithTheScriptsLine()
+    {
+      GOBFile f = NewDoc();
+      Assert.False(RunVBScript(f, "Sub main()\r\n  doc.Add(\r\nEnd Sub"));
+      Assert.StartsWith("Line=2 - ", (string)ThisApplication.TextLogger.Items[0]);
+    }
+  }
+}
