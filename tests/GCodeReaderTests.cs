@@ -51,5 +51,19 @@ namespace gob.Tests
       Assert.Equal(3, g.GCodes.Length);
       Assert.StartsWith("Line=4 : ", errs.ToString());
     }
+  
+
+    [Fact]
+    public void DrillFileGivesItsHolesUpToTheProgramEnd()
+    {
+      NCFile f = new NCFile();
+      f.ReadTextStream(new StringReader("M48\nINCHES\nT1C0.125\n%\nT1\nX10000Y20000 ; a hole\nM30\nX5000Y5000\n"), new StringBuilder());
+      GOBPrimitiveList prims = f.ActiveLayer.Primitives;
+      NCOpCodeDrillPoint hole = null;
+      foreach (GOBPrimitive p in prims)
+        if (p is NCOpCodeDrillPoint) { Assert.Null(hole); hole = (NCOpCodeDrillPoint)p; }
+      Assert.Equal(25.4f, hole.Point.X, 3);
+      Assert.Equal(50.8f, hole.Point.Y, 3);
+    }
   }
 }

@@ -66,6 +66,7 @@ namespace gob
             GeometryView.GOBTree = GOBTree;
             GeometryView.ReadAppConfig();
             GeometryView.SelectionChanged += new EventHandler(this.GeometryView_SelectionChanged);
+            GeometryView.MouseDown += new MouseEventHandler(this.GeometryView_MouseDown);
 
             GOBFile gobfile = new GOBFile();
             gobfile.NewFile();
@@ -319,6 +320,14 @@ namespace gob
             }
             else
                 ObjectProperties.SelectedObject = null;
+        }
+
+        /// <summary>
+        /// A click gives the view the keyboard, for Delete and Ctrl+A
+        /// </summary>
+        private void GeometryView_MouseDown(object sender, MouseEventArgs e)
+        {
+            GeometryView.Focus();
         }
 
         private void mnuFileNew_Click(object sender, System.EventArgs e)
