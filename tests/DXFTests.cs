@@ -50,6 +50,9 @@ namespace gob.Tests
       DXFFile2 w = new DXFFile2();
       w.GeometryToDXF(f);
       Assert.True(w.WriteToFile(outpath));
+      // the text's alignment point (code 11) goes with its non-zero vertical alignment (73)
+      string nl = Environment.NewLine;
+      Assert.Contains(" 11" + nl + "3.0" + nl + " 21" + nl + "4.0", File.ReadAllText(outpath));
       GOBPrimitiveList back = Import(outpath).Layers["Default"].Primitives;
       Assert.Equal(6, back.Count);
       Assert.Equal(2, ((GOBLine)back[0]).Points.Count);
