@@ -32,5 +32,21 @@ namespace gob.Tests
         Assert.IsType<GOBCircle>(form.ObjectProperties.SelectedObject);
       }
     }
+
+    [Fact]
+    public void GCodeFileOpenedInTheViewFillsTheTree()
+    {
+      using (MainForm form = new MainForm())
+      {
+        string path = Helpers.TempFile(".nc");
+        File.WriteAllText(path, "G21 G90\nG00 X0 Y0\nG01 X10 Y0\nG02 X20 Y0 I5 J0\n");
+        form.GeometryView.GOBFile = new GCodeGOBFile();
+        form.GeometryView.GOBFile.ReadFile(path);
+        TreeNode layers = form.GOBTree.Nodes[0].Nodes[0];
+        Assert.Equal(3, layers.Nodes.Count);
+        Assert.Equal("Arcs", layers.Nodes[1].Text);
+        Assert.Single(layers.Nodes[1].Nodes);
+      }
+    }
   }
 }

@@ -50,7 +50,7 @@ namespace gob
     float _j;
     float _f;
 
-    string _OutFile;
+    string _OutFile = "";
 
     #endregion
 

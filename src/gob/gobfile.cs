@@ -804,6 +804,7 @@ namespace gob
             {
                 this.SuspendEvents = false;
             }
+            OnModified();
         }
     }
 }
