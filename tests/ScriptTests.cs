@@ -68,5 +68,25 @@ namespace gob.Tests
       Assert.False(RunVBScript(f, "Sub main()\r\n  doc.Add(\r\nEnd Sub"));
       Assert.StartsWith("Line=2 - ", (string)ThisApplication.TextLogger.Items[0]);
     }
+
+    [Fact]
+    public void TextGeometryRunAfterAGCodeTabGoesIntoAPlainDocument()
+    {
+      using (MainForm form = new MainForm())
+      using (ScriptTabView scripts = new ScriptTabView())
+      {
+        scripts.GeometryView = form.GeometryView;
+        scripts.GOBTree = form.GOBTree;
+        scripts.NewScript(ScriptLanguages.GCode).Text = "G00 X0 Y0\nG01 X10 Y0\n";
+        scripts.Compile();
+        Assert.IsType<GCodeGOBFile>(form.GeometryView.GOBFile);
+        // as if saved, so that no prompt is shown
+        form.GeometryView.GOBFile.Modified = false;
+        scripts.NewScript(ScriptLanguages.Geometry).Text = "circle 5,5 r=2\n";
+        scripts.Compile();
+        Assert.IsType<GOBFile>(form.GeometryView.GOBFile);
+        Assert.IsType<GOBCircle>(form.GeometryView.GOBFile.ActiveLayer.Primitives[0]);
+      }
+    }
   }
 }

@@ -372,7 +372,8 @@ namespace gob {
 		
 		/// <summary>
 		/// GCode and Excellon always start a fresh file of their own type once the user allows it.
-		/// Other languages reuse the current file and create one only when there is none.
+		/// Other languages reuse the current file only when it is exactly GOBFile, and otherwise
+		/// start a fresh one in the same way.
 		/// </summary>
 		public bool CheckGOBFileType(ScriptLanguages lang) {
 			if(lang==ScriptLanguages.GCode) {
@@ -387,8 +388,11 @@ namespace gob {
 					return false;
 				}
 				GeometryView.GOBFile=new NCFile();
-			} else if(GeometryView.GOBFile == null) {
-				// New file if null
+			} else if(GeometryView.GOBFile == null || !GeometryView.GOBFile.GetType().Equals(typeof(GOBFile))) {
+				// New file if null or a different file type
+				if(GeometryView.GOBFile != null && !GeometryView.GOBFile.CheckModified()) {
+					return false;
+				}
 				GeometryView.GOBFile=new GOBFile();
 			}
 			return true;
@@ -583,6 +587,7 @@ namespace gob {
 			if(CurrentScript == null || !CurrentScript.CheckModified()) {
 				return;
 			}
+			Tabs.Focus();
 			Tabs.TabPages.Remove(Tabs.SelectedTab);
 		}
 
