@@ -60,7 +60,7 @@ namespace gob
 			mi.Click += new EventHandler(this.CreateGCode_Click);
 
 			// catch right-mouse clicks
-			this.MouseDown += new MouseEventHandler(this.GOBTree_MouseDown);
+			this.MouseUp += new MouseEventHandler(this.GOBTree_MouseDown);
 			// catch keydown events
 			this.KeyDown += new KeyEventHandler(GOBTree_KeyDown);
 		}
