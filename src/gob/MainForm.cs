@@ -67,6 +67,7 @@ namespace gob
             GeometryView.ReadAppConfig();
             GeometryView.SelectionChanged += new EventHandler(this.GeometryView_SelectionChanged);
             GeometryView.MouseDown += new MouseEventHandler(this.GeometryView_MouseDown);
+            ObjectProperties.PropertyValueChanged += new PropertyValueChangedEventHandler(this.ObjectProperties_PropertyValueChanged);
 
             GOBFile gobfile = new GOBFile();
             gobfile.NewFile();
@@ -264,7 +265,6 @@ namespace gob
             // 
             // MainForm
             // 
-            this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.ClientSize = new System.Drawing.Size(800, 560);
             this.Controls.Add(this.GeometryView);
             this.Controls.Add(this.LogSplitter);
@@ -320,6 +320,17 @@ namespace gob
             }
             else
                 ObjectProperties.SelectedObject = null;
+        }
+
+        /// <summary>
+        /// An edit in the property grid updates the shapes bound to it and redraws them
+        /// </summary>
+        private void ObjectProperties_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        {
+            foreach (object o in ObjectProperties.SelectedObjects)
+                if (o is GOBPrimitive)
+                    ((GOBPrimitive)o).Update();
+            GeometryView.Invalidate();
         }
 
         /// <summary>
