@@ -325,7 +325,7 @@ namespace gob
         /// <summary>
         /// An edit in the property grid updates the shapes bound to it and redraws them
         /// </summary>
-        private void ObjectProperties_PropertyValueChanged(object s, PropertyValueChangedEventArgs e)
+        private void ObjectProperties_PropertyValueChanged(object sender, PropertyValueChangedEventArgs e)
         {
             foreach (object o in ObjectProperties.SelectedObjects)
                 if (o is GOBPrimitive)
