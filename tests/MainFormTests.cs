@@ -42,10 +42,14 @@ namespace gob.Tests
         File.WriteAllText(path, "G21 G90\nG00 X0 Y0\nG01 X10 Y0\nG02 X20 Y0 I5 J0\n");
         form.GeometryView.GOBFile = new GCodeGOBFile();
         form.GeometryView.GOBFile.ReadFile(path);
+        Assert.Equal(Path.GetFileName(path), form.GOBTree.Nodes[0].Text);
         TreeNode layers = form.GOBTree.Nodes[0].Nodes[0];
         Assert.Equal(3, layers.Nodes.Count);
         Assert.Equal("Arcs", layers.Nodes[1].Text);
         Assert.Single(layers.Nodes[1].Nodes);
+        // a program with no codes still lists the three layers
+        form.GeometryView.GOBFile.ReadTextStream(new StringReader(""), new System.Text.StringBuilder());
+        Assert.Equal(3, form.GOBTree.Nodes[0].Nodes[0].Nodes.Count);
       }
     }
   }

@@ -74,6 +74,7 @@ namespace gob
                     ThisApplication.AddLogMessage(sb.ToString());
 			}
             Name = new FileInfo(filename).Name;
+            OnModified();
 		}
 
         /// <summary>
@@ -803,8 +804,8 @@ namespace gob
             finally
             {
                 this.SuspendEvents = false;
+                OnModified();
             }
-            OnModified();
         }
     }
 }
