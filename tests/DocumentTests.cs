@@ -89,6 +89,38 @@ namespace gob.Tests
     }
 
     [Fact]
+    public void SplineBecomesAPolyLineWithinItsTolerance()
+    {
+      GOBSpline spline = new GOBSpline();
+      spline.Degree = 3;
+      float[] xy = { 0, 0, 3, 10, 7, -10, 10, 0 };
+      for (int i = 0; i < 8; i += 2) spline.ControlPoints.Add(new Point3F(xy[i], xy[i + 1], 0));
+      spline.Knots = new float[] { 0, 0, 0, 0, 1, 1, 1, 1 };
+      spline.Weights = new float[] { 1, 1, 1, 1 };
+      GOBPolyLine pl = spline.ToPolyLineNew(0.1f);
+      // every point of the curve (a Bezier for these knots) lies within 0.1 of a line or arc
+      for (float t = 0; t <= 1; t += 0.0025f)
+      {
+        float u = 1 - t, b1 = 3 * u * u * t, b2 = 3 * u * t * t;
+        Point2F p = new Point2F(b1 * 3 + b2 * 7 + t * t * t * 10, b1 * 10 - b2 * 10);
+        float best = float.MaxValue;
+        for (int i = 0; i + 1 < pl.Points.Count; i++)
+        {
+          PolyLineItem a = pl.Points[i], b = pl.Points[i + 1];
+          best = Math.Min(best, a.Bulge == 0 ? new Line2F((Point2F)a.Point, (Point2F)b.Point).DistanceToLine(p)
+            : new Arc2F((Point2F)a.Point, (Point2F)b.Point, (float)(Math.Atan(a.Bulge) * 720 / Math.PI)).DistanceToPoint(p));
+        }
+        Assert.True(best <= 0.1f, t + ": " + best);
+      }
+
+      // a new spline has nothing to draw yet
+      using (MainForm form = new MainForm())
+      using (Bitmap bmp = new Bitmap(10, 10))
+      using (Graphics g = Graphics.FromImage(bmp))
+        new GOBSpline().Paint(form.GeometryView, g, Pens.Black);
+    }
+
+    [Fact]
     public void ArcExtentsIncludeOnlyTheAxesItCrosses()
     {
       // the right half of a unit circle

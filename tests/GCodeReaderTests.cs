@@ -33,6 +33,11 @@ namespace gob.Tests
       Assert.Equal(new Point3F(0, 0, -1), cut.Points[1]);
       Assert.Equal(new Point3F(10, 10, -1), cut.Points[cut.Points.Count - 1]);
       Assert.Equal(2, f.Layers["Rapids"].Primitives.Count);
+
+      // incremental moves add to the last position
+      f.ReadTextStream(new StringReader("G90 G00 X5 Y5\nG91\nG01 X2\nY3\n"), errs);
+      GOBLine inc = (GOBLine)f.Layers["Linear"].Primitives[0];
+      Assert.Equal(new Point3F(7, 8, 0), inc.Points[inc.Points.Count - 1]);
     }
 
     [Fact]

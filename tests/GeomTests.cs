@@ -35,6 +35,8 @@ namespace gob.Tests
       Assert.Equal(0f, cw.Center.Y, 4);
       Assert.Equal(0f, cw.P2Tangent().X, 4);
       Assert.Equal(-1f, cw.P2Tangent().Y, 4);
+      // straight down lies beside its neighbours, at -π/2
+      Assert.Equal(-Math.PI / 2, new Vector2F(0, -1).Angle, 4);
     }
 
     [Fact]

@@ -57,15 +57,14 @@ namespace Geom
     }
 
     /// <summary>
-    /// Result is in radians. Straight down gives 1.5π, while other downward vectors give negative
-    /// values from Atan2, so the range is mixed.
+    /// Result is in radians, from -π to π as Atan2 gives it; straight down is -π/2.
     /// </summary>
     public float Angle
     {
       get
       {
         if(X == 0.0 && Y > 0.0) return (float) (Math.PI / 2.0);
-        if(X == 0.0 && Y < 0.0) return (float) (1.5 * Math.PI);
+        if(X == 0.0 && Y < 0.0) return (float) (-Math.PI / 2.0);
         return (float) Math.Atan2((double) Y, (double) X);
       }
     }

@@ -167,7 +167,7 @@ namespace gob {
 			long linenum = 0;
 			m_header_start = 0;
 			m_program_start = 0;
-			NewFile();
+			if(!NewFile()) return;
 
 			while((ls = tr.ReadLine()) != null) {
 				linenum++;

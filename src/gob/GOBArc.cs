@@ -390,21 +390,19 @@ namespace gob
 				tok = (string)tokens[i];
 				if(tok.Length == 0)
 					continue;
-				// Substring(0,2) throws for a one-character token. That exception is outside the
-				// try block, so it propagates instead of being reported in errs.
-				if (tok.Substring(0,2).ToLower() == "a=")
+				if (tok.ToLower().StartsWith("a="))
 				{
 					Start = (float)double.Parse(tok.Substring(2, tok.Length - 2));
 					hasa = true;
 					continue;
 				}
-				if (tok.Substring(0,2).ToLower() == "b=")
+				if (tok.ToLower().StartsWith("b="))
 				{
 					Sweep = (float)double.Parse(tok.Substring(2, tok.Length - 2));
 					hasb = true;
 					continue;
 				}
-				if (tok.Substring(0,2).ToLower() == "r=")
+				if (tok.ToLower().StartsWith("r="))
 				{
 					Radius = (float)double.Parse(tok.Substring(2, tok.Length - 2));
 					hasr = true;

@@ -316,8 +316,7 @@ namespace gob {
         /// <param name="max">maximum point of extents</param>
         /// <param name="gv">GeometryView containing viewer</param>
         public override void GetScreenExtents(ref PointF min, ref PointF max, GeometryView gv) {
-            // Unlike the other overrides, this does not call Update. A polyline never interpreted
-            // leaves min and max untouched.
+            if (_prims == null || _prims.Count == 0) Update();
             if (_prims == null || _prims.Count == 0) return;
             PointF[] pa = new PointF[2 * _prims.Count];
             int ca = 0;
@@ -636,9 +635,9 @@ namespace gob {
                         else {
                             ip = hits.p1.IsUndefined ? hits.p2 : hits.p1;
                             double diff = _ArcSweepDiff(arc, ip);
-                            // A swept angle of almost a full turn means ip sits at the arc start,
-                            // so nothing is trimmed.
-                            if (Math.Abs(2 * Math.PI - diff) < 0.001) {
+                            // A swept angle of almost a full turn, either way, means ip sits at
+                            // the arc start, so nothing is trimmed.
+                            if (Math.Abs(2 * Math.PI - Math.Abs(diff)) < 0.001) {
                                 diff = 0d;
                             }
                             // The arc start moves forward to ip and the sweep shrinks by the same

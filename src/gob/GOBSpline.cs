@@ -404,7 +404,7 @@ namespace gob
 		{
 			if(_points == null)
 				_points = _RenderToPoints(12);
-			if (_points == null) return;
+			if (_points == null || _points.Count < 2) return;
 
 			g.DrawLines( p, _points.ToPointFArrayXY(gv.XFormMatrix));
 		}
@@ -504,9 +504,9 @@ namespace gob
 			// against the line or arc.
 			if(depth > 6)
 				return true;
-			if(!_TestPolyLine(k1, (k1+kavg)/2, depth+1, ref line, tolerance))
+			if(!_TestPolyLine(k1, kavg, depth+1, ref line, tolerance))
 				return false;
-			if(!_TestPolyLine(kavg, (kavg+k2)/2, depth+1, ref line, tolerance))
+			if(!_TestPolyLine(kavg, k2, depth+1, ref line, tolerance))
 				return false;
 			return true;
 		}
@@ -521,9 +521,9 @@ namespace gob
 			}
 			if(depth > 6)
 				return true;
-			if(!_TestPolyArc(k1, (k1+kavg)/2, depth+1, ref arc, tolerance))
+			if(!_TestPolyArc(k1, kavg, depth+1, ref arc, tolerance))
 				return false;
-			if(!_TestPolyArc(kavg, (kavg+k2)/2, depth+1, ref arc, tolerance))
+			if(!_TestPolyArc(kavg, k2, depth+1, ref arc, tolerance))
 				return false;
 			return true;
 		}

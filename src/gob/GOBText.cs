@@ -243,6 +243,7 @@ namespace gob
 				float CellAscent = ff.GetCellAscent(fstyle);
 				float emheight = ff.GetEmHeight(fstyle);
 				float LineSpacing = ff.GetLineSpacing(fstyle);
+				ff.Dispose();
 				// Build a font with the appropriate style. 
 				float ScreenHeight = Height;
 				// Height is scaled down to the ascent part of the em. For example, Height 10 with
@@ -418,7 +419,7 @@ namespace gob
 				g.DrawLines(p,pa.ToPointFArrayXY(gv.XFormMatrix));
 		}
 	
-		[DllImport("gdi32.dll")]
+		[DllImport("gdi32.dll", CharSet = CharSet.Unicode)]
 			static extern uint GetGlyphOutline(
 				IntPtr hdc,
 				uint uChar,
@@ -590,14 +591,14 @@ namespace gob
 							else
 								throw new Exception("Could not retrieve glyph (GDI Error: 0x" + res.ToString("X") + ")");
 							#endregion
-							// The device context must be released before the Graphics is disposed,
-							// and the HFONT from ToHfont must be deleted by hand.
-							g.ReleaseHdc(hdc);
-							DeleteObject(hfont);
 						}
 						finally
 						{
 							System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);	// free pointer to memoryblock
+							// The device context must be released before the Graphics is disposed,
+							// and the HFONT from ToHfont must be deleted by hand.
+							g.ReleaseHdc(hdc);
+							DeleteObject(hfont);
 						}
 					}
 					finally

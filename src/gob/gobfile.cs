@@ -86,7 +86,7 @@ namespace gob
     
 			long linecount = 0;
             int n;
-			NewFile();
+			if (!NewFile()) return;
 			while((line =tr.ReadLine())!=null)
 			{
 				linecount++;
@@ -428,13 +428,13 @@ namespace gob
             dialog1.Filter = OpenFileFilter;
             dialog1.DefaultExt = DefaultExtension;
             if (dialog1.ShowDialog() != System.Windows.Forms.DialogResult.OK) return false;
+            // the question was answered above, so Open(filename) does not ask it again
+            Modified = false;
             return this.Open(dialog1.FileName);
         }
 
         public virtual bool Open(string filename)
         {
-            // Open() already asked this; answering No there leaves Modified set, so the user is
-            // asked again.
             if (!CheckModified()) return false;
             ClearAll();
             m_Filename = System.Environment.ExpandEnvironmentVariables(filename);
@@ -637,6 +637,8 @@ namespace gob
                     { this._scale = 1f; }
                     else
                     {
+                        // in incremental mode the axis words are added to the last position
+                        bool incremental = this.GCode.DistanceMode == GCodeFile.DistanceModes.Incremental;
                         for (int j = 0; j < goc.Parameter.Length; j++)
                         {
                             switch (goc.Parameter[j].OpCode)
@@ -646,15 +648,15 @@ namespace gob
                                 case GcodeOpCode.OpCodes.H:
                                     break;
                                 case GcodeOpCode.OpCodes.X:
-                                    this.GCode.X = goc.Parameter[j].Value;
+                                    this.GCode.X = goc.Parameter[j].Value + (incremental ? lastx : 0);
                                     isaxispresent = true;
                                     break;
                                 case GcodeOpCode.OpCodes.Y:
-                                    this.GCode.Y = goc.Parameter[j].Value;
+                                    this.GCode.Y = goc.Parameter[j].Value + (incremental ? lasty : 0);
                                     isaxispresent = true;
                                     break;
                                 case GcodeOpCode.OpCodes.Z:
-                                    this.GCode.Z = goc.Parameter[j].Value;
+                                    this.GCode.Z = goc.Parameter[j].Value + (incremental ? lastz : 0);
                                     isaxispresent = true;
                                     break;
                                 case GcodeOpCode.OpCodes.A:
