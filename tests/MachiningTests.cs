@@ -56,7 +56,7 @@ namespace gob.Tests
       GOBFile f = Helpers.ReadText("rect 0,0 20,10\nrect 40,0 60,10\n", new StringBuilder());
       f.MachiningOptions.CutterDiameter = 2;
       f.MachiningOptions.ZFinish = -2;
-      f.MachiningOptions.ZStep = 1;
+      f.MachiningOptions.ZStep = 0.5f;
       f.MachiningOptions.ClearanceZ = 5;
       f.MachiningOptions.CutOrdering = CutOrderingOption.DepthFirst;
       f.MachiningOptions.GCodeOrigin = GCodeOriginOption.TopRight;
@@ -66,8 +66,10 @@ namespace gob.Tests
       f.MachineOps.Add(mop);
       mop.GenerateToolpaths(f);
       mop.OutFile = Helpers.TempFile(".nc");
-      new MachineOpToGCode(f, mop).GenerateGCodeFile();
+      Helpers.InCommaCulture(() => new MachineOpToGCode(f, mop).GenerateGCodeFile());
       string text = File.ReadAllText(mop.OutFile);
+      // numbers keep their decimal point whatever the machine's culture
+      Assert.Contains("Z-1.5", text);
       // the first path goes down to Z-2 before the tool lifts to the second
       Assert.True(text.IndexOf("Z-2") < text.IndexOf("G00 Z5", text.IndexOf("Z-1")), text);
       // the top right of the shapes (60,10) is the origin

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using Geom;
 using System.Xml.Serialization;
 
@@ -166,7 +167,7 @@ namespace CAM
             // clearance move.
             if (_z != _mop.ClearanceZ)
             {
-                Append(String.Format("G00 Z{0}", _mop.ClearanceZ.ToString(_gobfile.MachiningOptions.NumberFormat)));
+                Append(String.Format("G00 Z{0}", _mop.ClearanceZ.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture)));
                 _z = _mop.ClearanceZ;
             }
         }
@@ -211,7 +212,7 @@ namespace CAM
                 if (float.IsNaN(f) == false)
                 {
                     _f = f;
-                    s = s + string.Format(" F{0}", f.ToString(_gobfile.MachiningOptions.NumberFormat));
+                    s = s + string.Format(" F{0}", f.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
                 }
             }
             // The axes are compared and written relative to _goffset, the G54 origin. Only changed
@@ -220,19 +221,19 @@ namespace CAM
             {
                 _x = x;
                 float a = x-_goffset.X;
-                s = s + string.Format(" X{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat));
+                s = s + string.Format(" X{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
             }
             if (!_FIsSame(_y - _goffset.Y, y - _goffset.Y) || float.IsNaN(_y))
             {
                 _y = y;
                 float a = y-_goffset.Y;
-                s = s + string.Format(" Y{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat));
+                s = s + string.Format(" Y{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
             }
             if (!_FIsSame(_z - _goffset.Z, z - _goffset.Z) || float.IsNaN(_z))
             {
                 _z = z;
                 float a = z-_goffset.Z;
-                s = s + string.Format(" Z{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat));
+                s = s + string.Format(" Z{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
             }
             if (!_FIsSame(_i,i) || float.IsNaN(_i))
             {
@@ -244,10 +245,10 @@ namespace CAM
                     if (_gobfile.MachiningOptions.DistanceMode == gob.GCodeFile.DistanceModes.Absolute)
                     {
                         float a = i-_goffset.X;
-                        s = s + string.Format(" I{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat));
+                        s = s + string.Format(" I{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
                     }
                     else
-                        s = s + string.Format(" I{0}", i.ToString(_gobfile.MachiningOptions.NumberFormat));
+                        s = s + string.Format(" I{0}", i.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
                 }
             }
             if (!_FIsSame(_j,j) || float.IsNaN(_j))
@@ -258,10 +259,10 @@ namespace CAM
                     if (_gobfile.MachiningOptions.DistanceMode == gob.GCodeFile.DistanceModes.Absolute)
                     {
                         float a = j-_goffset.Y;
-                        s = s + string.Format(" J{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat));
+                        s = s + string.Format(" J{0}", a.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
                     }
                     else
-                        s = s + string.Format(" J{0}", j.ToString(_gobfile.MachiningOptions.NumberFormat));
+                        s = s + string.Format(" J{0}", j.ToString(_gobfile.MachiningOptions.NumberFormat, CultureInfo.InvariantCulture));
                 }
             }
 

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Text;
 using System.Drawing;
+using System.Globalization;
 using Geom;
 
 namespace gob
@@ -159,6 +160,17 @@ namespace gob
 			return true;
 		}
 
+		/// <summary>
+		/// A point of an entity scaled, turned by Rotate degrees about the Z axis and moved by pOffset
+		/// </summary>
+		static Point3F Place (Point3F p, Point3F pScale, Point3F pOffset, float Rotate)
+		{
+			p = p * pScale;
+			double a = Rotate * Math.PI / 180.0;
+			return new Point3F ((float) (p.X * Math.Cos (a) - p.Y * Math.Sin (a)),
+				(float) (p.X * Math.Sin (a) + p.Y * Math.Cos (a)), p.Z) + pOffset;
+		}
+
 		public void ExtractGeometry(GOBFile gob, DXFDrawingEntity ent, Point3F pOffset, Point3F pScale, float Rotate)
 		{
 			Point3F p1 = Point3F.Undefined;
@@ -216,7 +228,7 @@ namespace gob
 								("Line {0} : no coordinates found for entity", 
 								vert.LineNumber));
 						}
-						p1 = p1 * pScale + pOffset;
+						p1 = Place (p1, pScale, pOffset, Rotate);
 						pl_bulge = vert.GetFloat (42, 0f);
 						poly.Points.Add (new PolyLineItem(p1, pl_bulge));
 					}
@@ -225,31 +237,31 @@ namespace gob
 					break;
 				case "LINE":
 					p2 = ent.GetPoint3F ();
-					p2 = p2 * pScale + pOffset;
+					p2 = Place (p2, pScale, pOffset, Rotate);
 					p1 = ent.GetPoint3F (11, 21, 31);
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 					gob.Add(new GOBLine(p2,p1));
 					break;
 				case "ARC":
 					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 					float rad = ent.GetFloat (40, 0f);
 					rad *= pScale.X;
 					float start = ent.GetFloat (50, 0f);
 					float end = ent.GetFloat (51, 0f);
 					// DXF arcs run counter-clockwise from 50 to 51
-					gob.Add (new GOBArc(p1, rad, start, end < start ? end - start + 360 : end - start));
+					gob.Add (new GOBArc(p1, rad, start + Rotate, end < start ? end - start + 360 : end - start));
 					break;
 				case "CIRCLE":
 					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 					r = ent.GetFloat (40, 0f);
 					r *= pScale.X;
 					gob.Add (new GOBCircle(p1, r));
 					break;
 				case "POINT":
 					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 					gob.Add (new GOBPoints (p1));
 					break;
 				case "INSERT":
@@ -263,7 +275,7 @@ namespace gob
 					// get position
 
 					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 
 					// get scaling
 					Point3F sc = Point3F.Undefined;
@@ -279,7 +291,7 @@ namespace gob
 					float rowSpacing = ent.GetFloat (45, 0);
 
 					// get rotation (only Z-axis supported)
-					r = ent.GetFloat (50, 0);
+					r = ent.GetFloat (50, 0) + Rotate;
 
 					// copy definition
 					if ((cols == 0) || (rows == 0))
@@ -307,8 +319,8 @@ namespace gob
 				case "BLOCK":
 					// expand all definition entities
 					// insert symbols are what use them
-					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					// the block's base point lands on the insertion point
+					p1 = Place (new Point3F (0, 0, 0) - ent.GetPoint3F (), pScale, pOffset, Rotate);
 					foreach (DXFEnt ie in ent.Entities)
 					{
 						if (ie.IsDrawingEntity)
@@ -321,9 +333,9 @@ namespace gob
 				case "TEXT":
 				case "ATTDEF":
 					p1 = ent.GetPoint3F ();
-					p1 = p1 * pScale + pOffset;
+					p1 = Place (p1, pScale, pOffset, Rotate);
 					p2 = ent.GetPoint3F (11, 21, 31);
-					p2 = p2 * pScale + pOffset;
+					p2 = Place (p2, pScale, pOffset, Rotate);
 					r = ent.GetFloat (40, 1f);  // height
 					r *= pScale.Y;
 					string text = ent.GetString (1);
@@ -342,7 +354,7 @@ namespace gob
 
 					GOBText t = new GOBText (p1, text, r);
 					t.P2 = p2;
-					a1 = ent.GetFloat (50, float.NaN);
+					a1 = ent.GetFloat (50, 0f) + Rotate;
 					if (!float.IsNaN (a1))
 					{
 						t.Rotate = a1;
@@ -426,16 +438,16 @@ namespace gob
 								{
 									pl_start = false;
 								}
-								pt.X = float.Parse (le.Value.ToString ());
+								pt.X = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 20:
-								pt.Y = float.Parse (le.Value.ToString ());
+								pt.Y = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 30:
-								pt.Z = float.Parse (le.Value.ToString ());
+								pt.Z = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 42:
-								r = float.Parse (le.Value.ToString ());
+								r = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 						}
 						if (pl_found)
@@ -446,14 +458,14 @@ namespace gob
 									("Line {0} : no coordinates found for entity", 
 									le.LineNumber));
 							}
-							p1 = p1 * pScale + pOffset;
+							p1 = Place (p1, pScale, pOffset, Rotate);
 							lw_poly.Points.Add (new PolyLineItem(p1, pl_bulge));
 							pl_found = false;
 						}
 					}
 					if (!pt.IsUndefined)
 					{
-						p1 = pt * pScale + pOffset;
+						p1 = Place (pt, pScale, pOffset, Rotate);
 						pl_bulge = r;
 						lw_poly.Points.Add (new PolyLineItem(p1, pl_bulge));
 					}
@@ -510,55 +522,55 @@ namespace gob
 								{
 									pl_start = false;
 								}
-								pt.X = float.Parse (le.Value.ToString ());
+								pt.X = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 20:
-								pt.Y = float.Parse (le.Value.ToString ());
+								pt.Y = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 30:
-								pt.Z = float.Parse (le.Value.ToString ());
+								pt.Z = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 11:
 								if (!float.IsNaN (fp.X))
 								{
-									fp = fp * pScale + pOffset;
+									fp = Place (fp, pScale, pOffset, Rotate);
 									spl.FitPoints.Add (fp);
 									fp = new Point3F(float.NaN, float.NaN, 0);
 								}
-								fp.X = float.Parse (le.Value.ToString ());
+								fp.X = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 21:
-								fp.Y = float.Parse (le.Value.ToString ());
+								fp.Y = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 31:
-								fp.Z = float.Parse (le.Value.ToString ());
+								fp.Z = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 42:
-								spl.KnotTolerance = float.Parse (le.Value.ToString ());
+								spl.KnotTolerance = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 43:
-								spl.ControlPointTolerance = float.Parse (le.Value.ToString ());
+								spl.ControlPointTolerance = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 44:
-								spl.FitTolerance = float.Parse (le.Value.ToString ());
+								spl.FitTolerance = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 12:
-								spl.StartTangent.X = float.Parse (le.Value.ToString ());
+								spl.StartTangent.X = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 22:
-								spl.StartTangent.Y = float.Parse (le.Value.ToString ());
+								spl.StartTangent.Y = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 32:
-								spl.StartTangent.Z = float.Parse (le.Value.ToString ());
+								spl.StartTangent.Z = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 							case 40:
 								if (ki < spl.Knots.Length)
 								{
-									spl.Knots[ki++] = float.Parse (le.Value.ToString ());
+									spl.Knots[ki++] = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								}
 								break;
 							case 41:
-								weight = float.Parse (le.Value.ToString ());
+								weight = float.Parse (le.Value.ToString (), CultureInfo.InvariantCulture);
 								break;
 						}
 						if (pl_found)
@@ -569,7 +581,7 @@ namespace gob
 									("Line {0} : no coordinates found for entity", 
 									le.LineNumber));
 							}
-							p1 = p1 * pScale + pOffset;
+							p1 = Place (p1, pScale, pOffset, Rotate);
 							spl.ControlPoints.Add (p1);
 							if (wi < spl.Weights.Length)
 							{
@@ -581,7 +593,7 @@ namespace gob
 					}
 					if (!pt.IsUndefined)
 					{
-						p1 = pt * pScale + pOffset;
+						p1 = Place (pt, pScale, pOffset, Rotate);
 						spl.ControlPoints.Add (p1);
 						if (wi < spl.Weights.Length)
 						{
@@ -590,7 +602,7 @@ namespace gob
 					}
 					if (!float.IsNaN (fp.X))
 					{
-						fp = fp * pScale + pOffset;
+						fp = Place (fp, pScale, pOffset, Rotate);
 						spl.FitPoints.Add (fp);
 					}
 					spl.Closed = ((flags & 1) != 0);
@@ -765,7 +777,7 @@ namespace gob
 		protected void WriteFloat(TextWriter tw, int groupcode, float value)
 		{
 			tw.WriteLine (string.Format ("{0,3}", groupcode));
-			tw.WriteLine (string.Format ("{0}", (value).ToString ("0.0############")));
+			tw.WriteLine (string.Format ("{0}", (value).ToString ("0.0############", CultureInfo.InvariantCulture)));
 		}
 
 		protected void WriteInt(TextWriter tw, int groupcode, int value)
@@ -1699,7 +1711,7 @@ namespace gob
 					DXFGroup lay = new DXFGroup ();
 					lay.GroupCode = 0;
 					lay.Value = "LAYER";
-					lay.Entities.Add (new DXFEnt (5, 10, 0));
+					lay.Entities.Add (new DXFEnt (5, (Handle++).ToString ("X"), 0));
 					lay.Entities.Add (new DXFEnt (330, 2, 0));
 					lay.Entities.Add (new DXFEnt (100, "AcDbSymbolTableRecord", 0));
 					lay.Entities.Add (new DXFEnt (100, "AcDbLayerTableRecord", 0));

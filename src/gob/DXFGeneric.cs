@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 
 namespace gob
 {
@@ -294,7 +295,7 @@ namespace gob
 			if (ent == null)
 				return defaultvalue;
 			else
-				return double.Parse(ent.Value.ToString());
+				return double.Parse(ent.Value.ToString(), CultureInfo.InvariantCulture);
 		}
 		
 		public float GetFloat(int groupcode, float defaultvalue)
@@ -303,7 +304,7 @@ namespace gob
 			if (ent == null)
 				return defaultvalue;
 			else
-				return float.Parse(ent.Value.ToString());
+				return float.Parse(ent.Value.ToString(), CultureInfo.InvariantCulture);
 		}
 		
 

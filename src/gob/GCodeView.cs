@@ -253,21 +253,21 @@ namespace gob {
 			foreach( char c in m_s ) {
 				if(inescape) {
 					if(c=='\\') {
-						if(ingroup==0) {
+						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
 								m_t+=c;
 							}
 						}
 					} else if (c=='{') {
-						if(ingroup==0) {
+						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
 								m_t+=c;
 							}
 						}
 					} else if (c=='}') {
-						if(ingroup==0) {
+						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
 								m_t+=c;
@@ -278,10 +278,9 @@ namespace gob {
 						m_cmd+=c;
 					}
 					inescape=false;
-				} else if (incomment) {
-					if(c=='}') {
-						incomment=false;
-					} else {
+				} else if (incomment && c!='}') {
+					// the closing brace ends the comment and its group in the switch below
+					if(ingroup==1) {
 						m_t+=c;
 					}
 				} else {

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing.Design;
+using System.Globalization;
 using System.Text;
 using System.IO;
 using System.Xml.Serialization;
@@ -487,9 +488,22 @@ namespace gob
       // the first call always retracts.
       if(_z != _clearanceZ)
       {
-        Append(String.Format("G00 Z{0}", _clearanceZ.ToString(NumberFormat)));
+        Append(String.Format("G00 Z{0}", Coord(_clearanceZ, _z)));
         _z = _clearanceZ;
       }
+    }
+
+    /// <summary>
+    /// An axis word's value: the position itself, or in incremental mode the distance from the
+    /// last one, where an unknown last position is the program's starting point 0
+    /// </summary>
+    string Coord(float v, float last)
+    {
+      if(DistanceMode != GCodeFile.DistanceModes.Absolute)
+      {
+        v -= float.IsNaN(last) ? 0 : last;
+      }
+      return v.ToString(NumberFormat, CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -511,26 +525,26 @@ namespace gob
         if(!float.IsNaN(f))
         {
           _f = f;
-          line += String.Format(" F{0}", f.ToString(NumberFormat));
+          line += String.Format(" F{0}", f.ToString(NumberFormat, CultureInfo.InvariantCulture));
         }
       }
 
       if(_x != x || float.IsNaN(_x))
       {
+        line += String.Format(" X{0}", Coord(x, _x));
         _x = x;
-        line += String.Format(" X{0}", x.ToString(NumberFormat));
       }
 
       if(_y != y || float.IsNaN(_y))
       {
+        line += String.Format(" Y{0}", Coord(y, _y));
         _y = y;
-        line += String.Format(" Y{0}", y.ToString(NumberFormat));
       }
 
       if(_z != z || float.IsNaN(_z))
       { 
+        line += String.Format(" Z{0}", Coord(z, _z));
         _z = z;
-        line += String.Format(" Z{0}", z.ToString(NumberFormat));
       }
 
       if(_i != i || float.IsNaN(_i))
@@ -538,7 +552,7 @@ namespace gob
         if(!float.IsNaN(i))
         {
           _i = i;
-          line += String.Format(" I{0}", i.ToString(NumberFormat));
+          line += String.Format(" I{0}", i.ToString(NumberFormat, CultureInfo.InvariantCulture));
         }
       }
 
@@ -547,7 +561,7 @@ namespace gob
         if(!float.IsNaN(j))
         {
           _j = j;
-          line += String.Format(" J{0}", j.ToString(NumberFormat));
+          line += String.Format(" J{0}", j.ToString(NumberFormat, CultureInfo.InvariantCulture));
         }
       }
 
