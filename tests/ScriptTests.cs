@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -87,6 +88,54 @@ namespace gob.Tests
         Assert.IsType<GOBFile>(form.GeometryView.GOBFile);
         Assert.IsType<GOBCircle>(form.GeometryView.GOBFile.ActiveLayer.Primitives[0]);
       }
+    }
+
+    static void Set(FindDialog find, string control, string text)
+    {
+      ((Control)typeof(FindDialog).GetField(control, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(find)).Text = text;
+    }
+
+    [Fact]
+    public void FindStepsPastEmptyMatchesAndReplacesTheFoundText()
+    {
+      using (MainForm form = new MainForm())
+      using (ScriptTabView scripts = new ScriptTabView())
+      {
+        scripts.GeometryView = form.GeometryView;
+        TextEdit edit = scripts.NewScript(ScriptLanguages.Javascript);
+        edit.Text = "ab\ncd\nef";
+        scripts.FindDialog.SearchDocument = edit;
+        Set(scripts.FindDialog, "FindWhat", "$");
+        Set(scripts.FindDialog, "ReplaceWith", "!");
+        ((CheckBox)typeof(FindDialog).GetField("bUseRegex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scripts.FindDialog)).Checked = true;
+        scripts.FindDialog.FindFirst(0);
+        Assert.Equal(2, edit.SelectionStart);
+        scripts.FindDialog.FindNext();
+        Assert.Equal(5, edit.SelectionStart);
+        // the caret moves away before Replace: the found end of line is still the one replaced
+        edit.Select(0, 0);
+        scripts.FindDialog.ReplaceMatch();
+        Assert.Equal("ab\ncd!\nef", edit.Text);
+        Assert.Equal(9, edit.SelectionStart);
+
+        // unindenting takes only the tabs that begin the lines
+        edit.Text = "\tone\ntwo\tthree\n\tfour";
+        edit.SelectAll();
+        edit.UnindentSelection();
+        Assert.Equal("one\ntwo\tthree\nfour", edit.Text);
+      }
+    }
+
+    [Fact]
+    public void TextStyleFontSizeReadsBackOnAnotherMachine()
+    {
+      TextStyle style = new TextStyle("code");
+      style.TextFont = new System.Drawing.Font("DejaVu Sans", 9.75f);
+      string xml = null;
+      Helpers.InCommaCulture(() => xml = style.XmlFont);
+      TextStyle back = new TextStyle("code");
+      back.XmlFont = xml;
+      Assert.Equal(9.75f, back.TextFont.Size);
     }
   }
 }

@@ -67,7 +67,7 @@ namespace gob
 		private void ControlWrapper_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Unsaved edits prompt the user. Cancel keeps the form open, Yes saves before it
-			// closes, and No closes without saving.
+			// closes (a failed save keeps it open), and No closes without saving.
 			if (((IDataEdit)this).HasChanges())
 			{
 				DialogResult dr = MessageBox.Show(this,
@@ -80,7 +80,7 @@ namespace gob
 						e.Cancel = true;
 						return;
 					case DialogResult.Yes:
-						((IDataEdit)this).Update();
+						e.Cancel = !((IDataEdit)this).Update();
 						break;
 				}
 			}

@@ -310,12 +310,21 @@ namespace gob
 			{
 				// A "whole word" here is bounded only by whitespace or a line edge, so punctuation
 				// counts as part of the word. With this pattern "cat" does not match in "cat,".
-				searchstr = "(?<=^|\\s+)" + searchstr + "(?=$|\\s+)";
+				searchstr = "(?<=^|\\s+)(?:" + searchstr + ")(?=$|\\s+)";
 			}
 
 
 
-			m_regex = new Regex(searchstr, rxo);
+			try
+			{
+				m_regex = new Regex(searchstr, rxo);
+			}
+			catch (ArgumentException ex)
+			{
+				// a malformed pattern is reported and starts no search
+				MessageBox.Show(this, ex.Message);
+				return;
+			}
 
 			btnFind.Text = "Find Next";
 			m_bInFind = true;
@@ -333,14 +342,16 @@ namespace gob
 			if (m_bInFind == false)
 				return;
 
-			m_Match = m_regex.Match(m_Parent.Text, m_istart);
+			// past the end, as after an empty match at the end, there is nothing more to find
+			m_Match = m_istart > m_Parent.Text.Length ? Match.Empty : m_regex.Match(m_Parent.Text, m_istart);
 			
 			if (m_Match.Success)
 			{
 				m_imatches++;
 
 				m_Parent.Select(m_Match.Index, m_Match.Length);
-				m_istart = m_Match.Index + m_Match.Length;
+				// an empty match, such as an end of line, moves the next search on by one
+				m_istart = m_Match.Index + Math.Max(m_Match.Length, 1);
 			}
 			else
 			{
@@ -559,8 +570,10 @@ namespace gob
 
 				// Resume searching just past the inserted text so the replacement itself is never
 				// matched again. For example, a match at index 10 replaced with "xyz" makes the
-				// next search start at 13.
-				m_istart = m_Match.Index + s.Length;
+				// next search start at 13, and one more after an empty match.
+				m_istart = m_Match.Index + s.Length + (m_Match.Length == 0 ? 1 : 0);
+				// the found match is replaced, wherever the caret has moved since
+				m_Parent.Select(m_Match.Index, m_Match.Length);
 				m_Parent.SelectedText = s;
 
 				FindNext();
@@ -584,7 +597,7 @@ namespace gob
 			do
 			{
 				ReplaceMatch();
-			} while (m_Match.Success);
+			} while (m_bInFind && m_Match.Success);
 
 			m_bInReplaceAll = false;
 

@@ -37,12 +37,14 @@ namespace gob
 		{
 			if (context == null || context.Instance == null)
 				return base.EditValue(context, provider, value);
-			GOBTextPropertyEditorDialog editdlg = new GOBTextPropertyEditorDialog();
-			editdlg.TextValue = (string)value;
-			// On cancel the original value is returned, so the grid sees no change.
-			if(editdlg.ShowDialog()!=DialogResult.OK)
-				return value;
-			return editdlg.TextValue;
+			using(GOBTextPropertyEditorDialog editdlg = new GOBTextPropertyEditorDialog())
+			{
+				editdlg.TextValue = (string)value;
+				// On cancel the original value is returned, so the grid sees no change.
+				if(editdlg.ShowDialog()!=DialogResult.OK)
+					return value;
+				return editdlg.TextValue;
+			}
 		}
 	}
 }

@@ -588,7 +588,9 @@ namespace gob {
 				return;
 			}
 			Tabs.Focus();
-			Tabs.TabPages.Remove(Tabs.SelectedTab);
+			TabPage page = Tabs.SelectedTab;
+			Tabs.TabPages.Remove(page);
+			page.Dispose();
 		}
 
 		private void mnuFileClose_Click(object sender, System.EventArgs e) {

@@ -115,6 +115,7 @@ namespace gob
             PointF p = new PointF(0.0f, 0.0f);
             StringFormat f = StringFormat.GenericTypographic;
             SizeF size = g.MeasureString(tstr, Font, p, f);
+            g.Dispose();
             int letter_width = (int)(0.5f + size.Width / tstr.Length);
 
             int mul = tabwidth * letter_width;
@@ -220,6 +221,8 @@ namespace gob
 				return false;
 			}
 			
+			// the question was answered above, so Open(filename) does not ask it again
+			Modified = false;
 			return Open(filenames[0]);
 		}
 
@@ -236,6 +239,7 @@ namespace gob
 			m_Filename = Environment.ExpandEnvironmentVariables(filename);
 			if (ReadFile() == false) return false;
 			
+			ReadOnly = bReadonly;
 			Modified = false;
 			UpdateParentCaption();
 			return true;
@@ -271,10 +275,10 @@ namespace gob
 		public virtual bool Save(string filename)
 		{
 			m_Filename = filename;
-            if (FileSaved != null)
-                FileSaved(this, EventArgs.Empty);
 			if (m_Embedded == false && WriteFile() == false)
 				return false;
+            if (FileSaved != null)
+                FileSaved(this, EventArgs.Empty);
 			
 			Modified = false;
 			UpdateParentCaption();
@@ -288,18 +292,19 @@ namespace gob
 		protected virtual bool ReadFile()
 		{
 			try {
-				FileStream fs = new FileStream(m_Filename, FileMode.Open, FileAccess.Read);
-				StreamReader sr = new StreamReader(fs);
-				if ( fs.Length > 4* (long)1024*1024*1024 ) {	// max 4GB
-					MessageBox.Show(this, "File is too big!");
-					New();
-					return false;
+				using (FileStream fs = new FileStream(m_Filename, FileMode.Open, FileAccess.Read))
+				using (StreamReader sr = new StreamReader(fs)) {
+					if ( fs.Length > 4* (long)1024*1024*1024 ) {	// max 4GB
+						MessageBox.Show(this, "File is too big!");
+						New();
+						return false;
+					}
+					Text = sr.ReadToEnd();
+					SetTabStops(4);
+					Select(0, 0);
+					sr.Close();
+					fs.Close();
 				}
-                Text = sr.ReadToEnd();
-                SetTabStops(4);
-                Select(0, 0);
-				sr.Close();
-				fs.Close();
 			} catch ( Exception e ) {
 				MessageBox.Show(this, e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
@@ -310,11 +315,12 @@ namespace gob
 		protected virtual bool WriteFile()
 		{
 			try {
-				FileStream fs = new FileStream(m_Filename, FileMode.Create, FileAccess.Write);
-				StreamWriter sw = new StreamWriter(fs);
-				int nLength = this.Text.Length;
-				sw.Write(this.Text.ToCharArray(), 0, nLength);
-				sw.Close();
+				using (FileStream fs = new FileStream(m_Filename, FileMode.Create, FileAccess.Write))
+				using (StreamWriter sw = new StreamWriter(fs)) {
+					int nLength = this.Text.Length;
+					sw.Write(this.Text.ToCharArray(), 0, nLength);
+					sw.Close();
+				}
             } catch ( Exception e ) {
 				MessageBox.Show(this, e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
@@ -539,8 +545,9 @@ namespace gob
             nl1 = selection.IndexOf("\n", pos);
             tab1 = selection.IndexOf("\t", pos);
             
+            // only a tab that begins a line is removed
             if (tab1 < nl1 || nl1 == -1) {
-                if (tab1 > -1)
+                if (tab1 == 0)
                     selection = selection.Remove(tab1, 1);
             }
 
@@ -556,7 +563,7 @@ namespace gob
                     tab1 = selection.IndexOf("\t", pos);
                     if (tab1 < nl1 || nl1 == -1)
                     {
-                        if (tab1 > 0)
+                        if (tab1 == pos + 1)
                             selection = selection.Remove(tab1, 1);
                     }
 

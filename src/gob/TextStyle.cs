@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Xml.Serialization;
 using System.ComponentModel;
 
@@ -141,7 +142,7 @@ namespace gob
                 if (m_font == null)
                     return string.Empty;
                 else
-                    return string.Format("{0};{1};{2}", m_font.FontFamily.Name, m_font.Size, (int)(m_font.Style));
+                    return string.Format(CultureInfo.InvariantCulture, "{0};{1};{2}", m_font.FontFamily.Name, m_font.Size, (int)(m_font.Style));
             }
             set
             {
@@ -151,7 +152,7 @@ namespace gob
                         m_font.Dispose();
 
                     m_font = new Font(xml_font[0],
-                                      Single.Parse(xml_font[1]),
+                                      Single.Parse(xml_font[1], CultureInfo.InvariantCulture),
                                       (FontStyle)int.Parse(xml_font[2]));
                 }
             }
