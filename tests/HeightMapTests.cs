@@ -32,6 +32,28 @@ namespace gob.Tests
       Assert.Equal(new Point3F(1, 2, 0), pts[1]);
       // the second row runs backwards
       Assert.Equal(new Point3F(1, 1, 0), pts[2]);
+
+      // an all-black image lies flat, at the top once inverted
+      hm.Bitmap = new Bitmap(2, 2);
+      hm.Generate();
+      GOBPrimitiveList prims = f.ActiveLayer.Primitives;
+      Assert.Equal(0f, ((GOBLine)prims[prims.Count - 1]).Points[0].Z);
+    }
+
+    [Fact]
+    public void ScriptHeightMapSpansZminToZmax()
+    {
+      Bitmap bmp = new Bitmap(2, 1);
+      bmp.SetPixel(0, 0, Color.White);
+      bmp.SetPixel(1, 0, Color.Black);
+      GOBFile f = new GOBFile();
+      new UnsafeBitmap(bmp).GenerateHeightMap(f, -5, 5, 2, 1, 0, 0);
+      Point3FArray pts = ((GOBLine)f.ActiveLayer.Primitives[0]).Points;
+      Assert.Equal(5f, pts[0].Z);
+      Assert.Equal(-5f, pts[1].Z);
+      f = new GOBFile();
+      new UnsafeBitmap(new Bitmap(2, 1)).GenerateHeightMap(f, -5, 5, 2, 1, 0, 0);
+      Assert.Equal(-5f, ((GOBLine)f.ActiveLayer.Primitives[0]).Points[0].Z);
     }
   }
 }

@@ -127,6 +127,9 @@ namespace gob
 
         public void LoadImage(Bitmap bm)
         {
+            // the image shown before is let go, and with it its file
+            if (_bmp != null)
+                _bmp.Dispose();
             _bmp = bm;
             m_img = bm;
             Pic.Image = m_img;
@@ -146,6 +149,7 @@ namespace gob
             ControlWrapper wrapper = new ControlWrapper(pg);
             wrapper.Text = "Heightmap Generator Options";
             wrapper.ShowDialog(this);
+            wrapper.Dispose();
         }
 
         private void mnuToolsHeightMap_Click(object sender, System.EventArgs e)
@@ -176,7 +180,15 @@ namespace gob
             if (dlg.ShowDialog() != DialogResult.OK)
                 return;
 
-            LoadImage(dlg.FileName);
+            try
+            {
+                LoadImage(dlg.FileName);
+            }
+            catch (ArgumentException ex)
+            {
+                // not an image this program can read
+                MessageBox.Show(this, ex.Message);
+            }
         }
 
         public void LoadImage(string filename)
@@ -782,7 +794,7 @@ namespace CAM
             int count = (int) Math.Floor((CutWidth + 0.5f * StepOver) / StepOver) + 1;
             // One more entry is added when the rounded number of steps still falls short of
             // CutWidth by more than 0.0001.
-            if ((CutWidth - count * StepOver) > 0.0001)
+            if ((CutWidth - (count - 1) * StepOver) > 0.0001)
                 count++;
 
             float[] offsets = new float[count];

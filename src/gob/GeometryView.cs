@@ -41,13 +41,11 @@ namespace gob {
         [DllImport("user32.dll", EntryPoint = "GetKeyState")]
         private static extern short GetKeyState(Keys keycode);
         /// <summary>
-        /// The getter returns a signed ARGB integer as text, while the setter only accepts "r,g,b".
-        /// A value read from the getter and written back does not match the pattern, so the color
-        /// stays unchanged.
+        /// The colour as "r,g,b", the form the setter reads.
         /// </summary>
         public string BackgroundColor {
             get {
-                return this.BackColor.ToArgb().ToString();
+                return string.Format("{0},{1},{2}", this.BackColor.R, this.BackColor.G, this.BackColor.B);
             }
             set {
                 // Only the first three comma-separated numbers are used. A string that does not
@@ -434,9 +432,10 @@ namespace gob {
         }
         private void menuItem1_Click(object sender, EventArgs e) {
             XmlSerializer serializer = new XmlSerializer(typeof(GOBLayerList));
-            TextWriter writer = new StreamWriter(@"S:\cambam\layers.xml");
-            serializer.Serialize(writer, this.m_GOBFile.Layers);
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(@"S:\cambam\layers.xml")) {
+                serializer.Serialize(writer, this.m_GOBFile.Layers);
+                writer.Close();
+            }
         }
         public void ZoomToActualSize() {
             this.ResetTranslations();
@@ -505,7 +504,9 @@ namespace gob {
                 graphics = e.Graphics;
             }
             graphics.SetClip(e.ClipRectangle);
-            graphics.FillRectangle(new SolidBrush(this.BackColor), e.ClipRectangle);
+            using (SolidBrush brush = new SolidBrush(this.BackColor)) {
+                graphics.FillRectangle(brush, e.ClipRectangle);
+            }
             this.DoPaint(graphics, 1f);
             graphics.Flush(FlushIntention.Flush);
             if (this.ManualDoubleBuffer) {
@@ -536,9 +537,10 @@ namespace gob {
                 if ((clientRectangle.Width == 0) || (clientRectangle.Height == 0)) {
                     return false;
                 }
-                image = new Bitmap(cx, cy);
-                using (Graphics graphics = Graphics.FromImage(image)) {
-                    graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, cx, cy);
+                using (image = new Bitmap(cx, cy))
+                using (Graphics graphics = Graphics.FromImage(image))
+                using (SolidBrush brush = new SolidBrush(this.BackColor)) {
+                    graphics.FillRectangle(brush, 0, 0, cx, cy);
                     // The larger ratio is used so the export fills the target size. When the
                     // aspect ratios differ, part of the view is cut off on the other axis.
                     float scale = Math.Max(((float) cx) / ((float) clientRectangle.Width), ((float) cy) / ((float) clientRectangle.Height));

@@ -144,6 +144,9 @@ namespace gob
 			}
 
 			MaxBrightness = MaxBrightness - MinBrightness;
+			// an all-black image has no range: every point lies at Zmin
+			if (MaxBrightness == 0)
+				MaxBrightness = 1;
 
 			float imgX, imgY, imgZ;
 			// Even rows run left to right and odd rows right to left, so the whole map is one

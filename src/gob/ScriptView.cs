@@ -713,9 +713,11 @@ namespace gob
 				}
 			}
 			// minbrightness starts at 0 and brightness is never negative, so this subtraction
-			// leaves the maximum as it is. An all-black image makes this 0, and the division below
-			// then gives NaN.
+			// leaves the maximum as it is. An all-black image makes this 0, and then every point
+			// lies at Zmin.
 			maxbrightness -= minbrightness;
+			if (maxbrightness == 0)
+				maxbrightness = 1;
 			float ptx, pty, ptz;
 			int iDirection = 0;
 			// A reverse row starts from size.X, so its first sample is the column one step in from
@@ -734,7 +736,7 @@ namespace gob
 						ptx = (float)x / (float)size.X * XSize;
 						c = Color.FromArgb(pPixel->red, pPixel->green, pPixel->blue);
 						brightness = c.GetBrightness();
-						ptz = Zmin + (float)brightness / (float)maxbrightness * Zmax;
+						ptz = Zmin + (float)brightness / (float)maxbrightness * (Zmax - Zmin);
 						// Y is flipped because bitmap rows run downward and the drawing's Y axis
 						// runs upward.
 						pts.Add(new Point3F(ptx, YSize - pty, ptz));
@@ -748,7 +750,7 @@ namespace gob
 						ptx = (float)x / (float)size.X * XSize;
 						c = Color.FromArgb(pPixel->red, pPixel->green, pPixel->blue);
 						brightness = c.GetBrightness();
-						ptz = Zmin + (float)brightness / (float)maxbrightness * Zmax;
+						ptz = Zmin + (float)brightness / (float)maxbrightness * (Zmax - Zmin);
 						pts.Add(new Point3F(ptx, YSize - pty, ptz));
 					}
 				}
