@@ -121,6 +121,23 @@ namespace gob.Tests
     }
 
     [Fact]
+    public void DocumentsReadAndSaveTheSameOnACommaMachine()
+    {
+      Helpers.InCommaCulture(() =>
+      {
+        GOBFile f = Helpers.ReadText("circle 0.5,1.5 r=2.5\narc 0,0 r=1.5 a=0 b=90\n", new StringBuilder());
+        string path = Helpers.TempFile(".gob");
+        Assert.True(f.Save(path));
+        GOBFile g = new GOBFile();
+        Assert.True(g.Open(path));
+        GOBCircle c = (GOBCircle)g.ActiveLayer.Primitives[0];
+        Assert.Equal(new Point3F(0.5f, 1.5f, 0), c.Center);
+        Assert.Equal(5f, c.Diameter);
+        Assert.Equal(1.5f, ((GOBArc)g.ActiveLayer.Primitives[1]).Radius);
+      });
+    }
+
+    [Fact]
     public void ArcExtentsIncludeOnlyTheAxesItCrosses()
     {
       // the right half of a unit circle

@@ -42,7 +42,7 @@ namespace Geom
       {
         throw new FormatException(string.Format("Invalid point '{0}'", s));
       }
-      return new Point2F(float.Parse(parts[0]), float.Parse(parts[1]));
+      return new Point2F(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public float DistanceTo(Point2F p)
@@ -52,7 +52,7 @@ namespace Geom
 
     public override string ToString()
     {
-      return string.Format("{0},{1}", X, Y);
+      return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
   }
 }

@@ -58,7 +58,8 @@ namespace Geom
       {
         throw new FormatException(string.Format("Invalid point '{0}'", s));
       }
-      return new Point3F(float.Parse(parts[0]), float.Parse(parts[1]), float.Parse(parts[2]));
+      return new Point3F(float.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture),
+        float.Parse(parts[2], System.Globalization.CultureInfo.InvariantCulture));
     }
 
     public static float Distance(Point3F a, Point3F b)
@@ -131,7 +132,7 @@ namespace Geom
 
     public override string ToString()
     {
-      return string.Format("{0},{1},{2}", X, Y, Z);
+      return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
 
     public static explicit operator Point2F(Point3F p)

@@ -392,19 +392,19 @@ namespace gob
 					continue;
 				if (tok.ToLower().StartsWith("a="))
 				{
-					Start = (float)double.Parse(tok.Substring(2, tok.Length - 2));
+					Start = (float)double.Parse(tok.Substring(2, tok.Length - 2), System.Globalization.CultureInfo.InvariantCulture);
 					hasa = true;
 					continue;
 				}
 				if (tok.ToLower().StartsWith("b="))
 				{
-					Sweep = (float)double.Parse(tok.Substring(2, tok.Length - 2));
+					Sweep = (float)double.Parse(tok.Substring(2, tok.Length - 2), System.Globalization.CultureInfo.InvariantCulture);
 					hasb = true;
 					continue;
 				}
 				if (tok.ToLower().StartsWith("r="))
 				{
-					Radius = (float)double.Parse(tok.Substring(2, tok.Length - 2));
+					Radius = (float)double.Parse(tok.Substring(2, tok.Length - 2), System.Globalization.CultureInfo.InvariantCulture);
 					hasr = true;
 					continue;
 				}

@@ -94,7 +94,7 @@ namespace gob
 					string key = tok.Length > 1 ? tok.Substring(0, 2).ToLower() : tok;
 					if (key == "r=" || key == "d=")
 					{
-						Diameter = (float)double.Parse(tok.Substring(2)) * (key == "r=" ? 2 : 1);
+						Diameter = (float)double.Parse(tok.Substring(2), System.Globalization.CultureInfo.InvariantCulture) * (key == "r=" ? 2 : 1);
 						hasr = true;
 						continue;
 					}

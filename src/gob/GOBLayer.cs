@@ -193,9 +193,8 @@ namespace gob
 					}
 					break;
 				case "pen":
-					// Throws on a value that is not a number instead of adding a parse error; the
-					// parse follows the current culture.
-					this.PenWidth = (float)Double.Parse(tokenval);
+					// Throws on a value that is not a number instead of adding a parse error.
+					this.PenWidth = (float)Double.Parse(tokenval, System.Globalization.CultureInfo.InvariantCulture);
 					break;
 				default:
 					errs.AppendFormat ("Line={0} : unrecognised parameter {1}\n", linenum, token);

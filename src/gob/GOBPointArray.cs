@@ -14,8 +14,10 @@ namespace gob
 		{
 			string[] parts = s.Split(',');
 			float x, y, z;
-			if (parts.Length != 3 || !float.TryParse(parts[0], out x) || !float.TryParse(parts[1], out y)
-				|| !float.TryParse(parts[2], out z))
+			System.Globalization.NumberStyles n = System.Globalization.NumberStyles.Float;
+			System.Globalization.CultureInfo ic = System.Globalization.CultureInfo.InvariantCulture;
+			if (parts.Length != 3 || !float.TryParse(parts[0], n, ic, out x) || !float.TryParse(parts[1], n, ic, out y)
+				|| !float.TryParse(parts[2], n, ic, out z))
 				return false;
 			a = x;
 			b = y;
