@@ -62,7 +62,9 @@ namespace gob.Tests
     public void DrillFileGivesItsHolesUpToTheProgramEnd()
     {
       NCFile f = new NCFile();
-      f.ReadTextStream(new StringReader("M48\nINCHES\nT1C0.125\n%\nT1\nX10000Y20000 ; a hole\nM30\nX5000Y5000\n"), new StringBuilder());
+      // a decimal point reads the same on a comma-decimal machine
+      Helpers.InCommaCulture(() =>
+        f.ReadTextStream(new StringReader("M48\nINCHES\nT1C0.125\n%\nT1\nX10000.0Y20000 ; a hole\nM30\nX5000Y5000\n"), new StringBuilder()));
       GOBPrimitiveList prims = f.ActiveLayer.Primitives;
       NCOpCodeDrillPoint hole = null;
       foreach (GOBPrimitive p in prims)

@@ -105,8 +105,8 @@ namespace gob {
 				NCOpCodeDrillPoint newOpCode=new NCOpCodeDrillPoint();
 				// Values are read as ten-thousandths of an inch and stored in millimetres. For
 				// example, X12500 becomes 1.25 in, which is 31.75.
-				newOpCode.Point.X=(float)(double.Parse(match.Groups[1].ToString())/10000.0*25.4);
-				newOpCode.Point.Y=(float)(double.Parse(match.Groups[3].ToString())/10000.0*25.4);
+				newOpCode.Point.X=(float)(double.Parse(match.Groups[1].ToString(), System.Globalization.CultureInfo.InvariantCulture)/10000.0*25.4);
+				newOpCode.Point.Y=(float)(double.Parse(match.Groups[3].ToString(), System.Globalization.CultureInfo.InvariantCulture)/10000.0*25.4);
 				return newOpCode;
 			}
 			return null;
