@@ -185,7 +185,7 @@ namespace Geom
       }
 
       min = (Point2F) (Point3F) _points[0];
-      max = (Point2F) min; // copy min into max
+      max = min; // copy min into max
       foreach(Point3F p in _points)
       {
         if(p.X < min.X) min.X = p.X;

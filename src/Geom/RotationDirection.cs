@@ -1,5 +1,3 @@
-using System.Drawing.Imaging;
-
 namespace Geom
 {
 	/// <summary>

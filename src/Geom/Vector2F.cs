@@ -65,7 +65,7 @@ namespace Geom
       {
         if(X == 0.0 && Y > 0.0) return (float) (Math.PI / 2.0);
         if(X == 0.0 && Y < 0.0) return (float) (-Math.PI / 2.0);
-        return (float) Math.Atan2((double) Y, (double) X);
+        return (float) Math.Atan2(Y, X);
       }
     }
 

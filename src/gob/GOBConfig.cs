@@ -40,9 +40,9 @@ namespace gob
 			{
 				try
 				{
-					int r = int.Parse(cols[0].ToString());
-					int g = int.Parse(cols[1].ToString());
-					int b = int.Parse(cols[2].ToString());
+					int r = int.Parse(cols[0]);
+					int g = int.Parse(cols[1]);
+					int b = int.Parse(cols[2]);
 					c = Color.FromArgb(r, g, b);
 				}
 				catch
@@ -414,10 +414,9 @@ namespace gob
 				using(TextReader tr = new StreamReader(filename))
 				using(XmlReader xr = XmlReader.Create(tr, settings))
 				{
-					GOBConfig temp = (GOBConfig)xs.Deserialize( xr );
 					// Defaults is replaced only after deserialisation succeeds. A failed read
 					// keeps the earlier settings.
-					GOBConfig.Defaults = temp;
+					GOBConfig.Defaults = (GOBConfig)xs.Deserialize( xr );
 					tr.Close();
 				}
 			}

@@ -36,7 +36,7 @@ namespace gob
         protected float _PenWidth;
         [DefaultValueAttribute(0.0f), XmlAttributeAttribute("pen")]
         public float PenWidth {
-            get { return (float)_PenWidth; }
+            get { return _PenWidth; }
             set { _PenWidth = value; }
         }
 

@@ -135,8 +135,8 @@ namespace gob
 
         public virtual void Paint(GeometryView gv, System.Drawing.Graphics g)
         {
-            int t = GOBConfig.Defaults.SelectFade;
-            float tres = GOBConfig.Defaults.SelectBrightnessThreshold;
+            int fade = GOBConfig.Defaults.SelectFade;
+            float threshold = GOBConfig.Defaults.SelectBrightnessThreshold;
             if (this.MachiningOptions.ShowToolpaths)
             {
                 using (Pen penD3 = new Pen(Color.FromArgb(50, 50, 255), 0F))
@@ -156,10 +156,10 @@ namespace gob
                     Color c = gl.Color;
                     if(gv.SelectedPrimitives.Count > 0)
                     {
-                        // While anything is selected, unselected layers are dimmed to t percent,
+                        // While anything is selected, unselected layers are dimmed to fade percent,
                         // and very dark results get a fixed grey so they stay visible.
-                        c = Color.FromArgb(c.R*t/100, c.G*t/100, c.B*t/100);
-                        if(c.GetBrightness()<tres)
+                        c = Color.FromArgb(c.R*fade/100, c.G*fade/100, c.B*fade/100);
+                        if(c.GetBrightness()<threshold)
                             c = Color.FromArgb(40,40,40);
 
                     }
@@ -205,7 +205,7 @@ namespace gob
             var newlayer = new GOBLayer(layername);
             this.Layers.Add(newlayer);
             if(_Activelayer == null)
-                _Activelayer = (newlayer);
+                _Activelayer = newlayer;
             OnModified();
             return newlayer;
         }
@@ -286,7 +286,7 @@ namespace gob
         /// </summary>
         public GOBPrimitive GetPrimitiveAtPoint(int x, int y, GeometryView gv)
         {
-            PointF p = gv.TransformFromScreen(new PointF((float)x, (float)y));
+            PointF p = gv.TransformFromScreen(new PointF(x, y));
             Geom.Point2F sp = new Point2F(p.X, p.Y);
             foreach (GOBLayer gl in this.Layers)
             {
@@ -694,45 +694,44 @@ namespace gob
                                 // ends where the arc begins.
                                 if (inseq)
                                 {
-                                    gl = new GOBLine();
                                     this.Add(new gob.GOBLine(pts));
                                     inseq = false;
                                     pts.Clear();
                                 }
                                 // Arc geometry from the current I/J centre offsets. In incremental
                                 // mode I/J are taken as offsets from the previous point, otherwise
-                                // as an absolute centre; fr,fj is always the start point minus the
+                                // as an absolute centre; fi,fj is always the start point minus the
                                 // centre's negation, e.g. last (10,0), absolute I=5 J=0 gives
-                                // fr=-5, fj=0, centre (5,0), radius 5.
-                                float fr, fj, newcx, newcy;
+                                // fi=-5, fj=0, centre (5,0), radius 5.
+                                float fi, fj, newcx, newcy;
                                 if (this.GCode.DistanceMode == GCodeFile.DistanceModes.Incremental)
                                 {
-                                    fr = this.GCode.I;
+                                    fi = this.GCode.I;
                                     fj = this.GCode.J;
-                                    newcx = lastx + fr;
+                                    newcx = lastx + fi;
                                     newcy = lasty + fj;
                                 }
                                 else
                                 {
-                                    fr = this.GCode.I - lastx;
+                                    fi = this.GCode.I - lastx;
                                     fj = this.GCode.J - lasty;
                                     newcx = this.GCode.I;
                                     newcy = this.GCode.J;
                                 }
 
-                                float fmag = (float)Math.Sqrt(fr*fr + fj*fj);
+                                float fmag = (float)Math.Sqrt(fi*fi + fj*fj);
                                 PointF pstart, pend;
                                 // Unit vectors from the centre to each end. For G02 the roles are
                                 // swapped so the arc is always stored counterclockwise from
                                 // fstartAngle over a positive sweep.
                                 if (goc.OpCode == GcodeOpCode.OpCodes.G02)
                                 {
-                                    pstart = new PointF(-fr / fmag, -fj / fmag);
+                                    pstart = new PointF(-fi / fmag, -fj / fmag);
                                     pend = new PointF((this.GCode.X - newcx) / fmag, (this.GCode.Y - newcy) / fmag);
                                 }
                                 else
                                 {
-                                    pend = new PointF(-fr / fmag, -fj / fmag);
+                                    pend = new PointF(-fi / fmag, -fj / fmag);
                                     pstart = new PointF((this.GCode.X - newcx) / fmag, (this.GCode.Y - newcy) / fmag);
                                 }
 
