@@ -251,9 +251,9 @@ namespace gob
 			Point.Y = ((a.Y +
 				b.Y)/2) + (d.Y*co);
 			Point.Z = xa.Z;
-			Vector2F zer = new Vector2F((Point2F)Point,
+			Vector2F startVector = new Vector2F((Point2F)Point,
 				(Point2F)a);
-			Start = (float)(zer.Angle*360/(2*Math.PI));
+			Start = (float)(startVector.Angle*360/(2*Math.PI));
 			// A zero sweep makes tan(0)=0 and divides by it, which yields a NaN or infinite
 			// center. That case is only logged, not rejected.
 			if(float.IsNaN(Point.X))
@@ -506,7 +506,7 @@ namespace gob
 		/// <summary>
 		/// Checks to see if a point is on the arc
 		/// </summary>
-		/// <param name="p">The 2DDRF point to check</param>
+		/// <param name="p">The point to check</param>
 		/// <param name="gv">a GeometryView used as the reference coordinate system of p and tolerance</param>
 		/// <param name="tolerance">The tolerance to be used in determining nearness</param>
 		/// <returns>True if p is on the arc, else false</returns>
@@ -549,10 +549,10 @@ namespace gob
 			Arc2F arc = new Arc2F((Point2F)Point, Radius, Start, Sweep);
 
 			// bulge = tan(sweep / 4)
-			double stravg = arc.Sweep / 180 * System.Math.PI / 4; 
+			double quarterSweep = arc.Sweep / 180 * System.Math.PI / 4; 
 			np.Points.Add(new PolyLineItem(
 				              new Geom.Point3F( arc.P1.X, arc.P1.Y, Point.Z),
-				              (float) System.Math.Tan(stravg)
+				              (float) System.Math.Tan(quarterSweep)
 				              ) );
 			// The end vertex carries bulge 0 because the polyline is open and has no segment after
 			// it.

@@ -166,17 +166,17 @@ namespace gob {
             Geom.Point3FArray pa = new Geom.Point3FArray();
             PolyLineItem pn = PolyLineItem.Undefined;
             PolyLineItem pl = PolyLineItem.Undefined;
-            pl = (PolyLineItem)Points[0];
+            pl = Points[0];
             // The loop runs until pl becomes undefined: one step past the last vertex for an open
             // polyline, two steps for a closed one (the extra step pairs the last vertex with
             // Points[0]). Consecutive zero-bulge vertices collect into pa so that a run of
             // straight segments becomes a single GOBLine.
             for(int i = 1; !pl.IsUndefined; i++) {
                 if (i < Points.Count) {
-                    pn = (PolyLineItem)Points[i];
+                    pn = Points[i];
                 }
                 else if (Closed && i == Points.Count) {
-                    pn = (PolyLineItem)Points[0];
+                    pn = Points[0];
                 }
                 else {
                     pn = PolyLineItem.Undefined;
@@ -405,7 +405,7 @@ namespace gob {
         /// <param name="p2">end point</param>
         /// <param name="v">direction the middle of the arc should point to</param>
         /// <returns>fill arc</returns>
-        private Geom.Arc2F _CalcFillArc2(Geom.Point2F center, Geom.Point2F p1, Geom.Point2F p2, Geom.Vector2F v) {
+        private Geom.Arc2F _CalcFillArcAlong(Geom.Point2F center, Geom.Point2F p1, Geom.Point2F p2, Geom.Vector2F v) {
             Geom.Arc2F arc = new Geom.Arc2F(center, p1, p2);
             double start = arc.Start / 180f * Math.PI;
             double sweep = arc.Sweep / 180f * Math.PI;
@@ -511,7 +511,7 @@ namespace gob {
                         // bridged by a fill arc around the original vertex p0. Its bulge is
                         // tan(sweep/4), with the sweep converted to radians.
                         if (ip.IsUndefined) {
-                            fill = _CalcFillArc2(p0, pline.p2, line.p1, new Geom.Vector2F(pline));
+                            fill = _CalcFillArcAlong(p0, pline.p2, line.p1, new Geom.Vector2F(pline));
                             // Fill arcs with near-zero radius or sweep are dropped, so no
                             // degenerate bulged vertex is added.
                             if (fill.Radius > 0.0001f && Math.Abs(fill.Sweep) > 0.001f) {
@@ -530,7 +530,7 @@ namespace gob {
                         Geom.Arc2F parc = (Geom.Arc2F)prev;
                         hits = parc.LineIntersect(line);
                         if (hits.p1.IsUndefined && hits.p2.IsUndefined) {
-                            fill = _CalcFillArc2(p0, parc.P2, line.p1, new Geom.Vector2F(line.p2, line.p1));
+                            fill = _CalcFillArcAlong(p0, parc.P2, line.p1, new Geom.Vector2F(line.p2, line.p1));
                             if (fill.Radius > 0.0001f && Math.Abs(fill.Sweep) > 0.001f) {
                                 result.Points.Add(new PolyLineItem(parc.P2, z, (float)Math.Tan(fill.Sweep / 180f * Math.PI / 4d)));
                             }
@@ -597,7 +597,7 @@ namespace gob {
                         Geom.Line2F pline = (Geom.Line2F)prev;
                         hits = arc.LineIntersect(pline);
                         if (hits.p1.IsUndefined && hits.p2.IsUndefined) {
-                            fill = _CalcFillArc2(p0, pline.p2, arc.P1, new Geom.Vector2F(pline.p1, pline.p2));
+                            fill = _CalcFillArcAlong(p0, pline.p2, arc.P1, new Geom.Vector2F(pline.p1, pline.p2));
                             if (fill.Radius > 0.0001f && Math.Abs(fill.Sweep) > 0.001f) {
                                 result.Points.Add(new PolyLineItem(pline.p2, z, (float)Math.Tan(fill.Sweep / 180f * Math.PI / 4d)));
                             }
@@ -659,7 +659,7 @@ namespace gob {
                         Geom.Arc2F parc = (Geom.Arc2F)prev;
                         hits = arc.ArcIntersect(parc);
                         if (hits.p1.IsUndefined && hits.p2.IsUndefined) {
-                            fill = _CalcFillArc2(p0, parc.P2, arc.P1, parc.P2Tangent());
+                            fill = _CalcFillArcAlong(p0, parc.P2, arc.P1, parc.P2Tangent());
                             if (fill.Radius > 0.0001f && Math.Abs(fill.Sweep) > 0.001f) {
                                 result.Points.Add(new PolyLineItem(parc.P2, z, (float)Math.Tan(fill.Sweep / 180f * Math.PI / 4d)));
                             }
@@ -1394,15 +1394,15 @@ namespace gob {
                 result.Closed = true;
             }
 
-            GOBPolyLine[] remains = new GOBPolyLine[ht.Count];
+            GOBPolyLine[] used = new GOBPolyLine[ht.Count];
             {
                 int k = 0;
                 foreach (int i1 in ht.Keys) {
-                    remains[k++] = plines[i1];
+                    used[k++] = plines[i1];
                 }
                 // plines is replaced by the pieces that were used, in Hashtable key order, not by
                 // the pieces that remain.
-                plines = remains;
+                plines = used;
                 return result;
             }
         }

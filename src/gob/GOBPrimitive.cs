@@ -221,10 +221,10 @@ namespace gob
 				// and max (3,5).
 				if (float.IsNaN(min.X))	 {
 					min = p; max = p; continue; }
-				min.X = (float)Math.Min(min.X, p.X);
-				min.Y = (float)Math.Min(min.Y, p.Y);
-				max.X = (float)Math.Max(max.X, p.X);
-				max.Y = (float)Math.Max(max.Y, p.Y);
+				min.X = Math.Min(min.X, p.X);
+				min.Y = Math.Min(min.Y, p.Y);
+				max.X = Math.Max(max.X, p.X);
+				max.Y = Math.Max(max.Y, p.Y);
 			}
 		}
 	}

@@ -420,7 +420,7 @@ namespace gob
 		/// <summary>
 		/// Checks to see if a point is on the spline
 		/// </summary>
-		/// <param name="p">The 2DDRF point to check</param>
+		/// <param name="p">The point to check</param>
 		/// <param name="gv">a GeometryView used as the reference coordinate system of p and tolerance</param>
 		/// <param name="tolerance">The tolerance to be used in determining nearness</param>
 		/// <returns>True if p is on the spline, else false</returns>
@@ -447,21 +447,21 @@ namespace gob
         /// <summary>
         /// Convert this spline to a polyline using a constant number of steps
         /// </summary>
-        /// <param name="CurveDegree">Number of steps per knot interval (0 means 12)</param>
+        /// <param name="CurveSteps">Number of steps per knot interval (0 means 12)</param>
         /// <returns>A new polyline with straight segments</returns>
-        public GOBPolyLine ToPolyLineOld(int CurveDegree)
+        public GOBPolyLine ToPolyLineOld(int CurveSteps)
 		{
-			Point3FArray pf = _RenderToPoints(CurveDegree);
-			GOBPolyLine zz = new GOBPolyLine(pf.Count);
+			Point3FArray pf = _RenderToPoints(CurveSteps);
+			GOBPolyLine pline = new GOBPolyLine(pf.Count);
 			int a = 0;
-			foreach(Point3F bb in pf)
+			foreach(Point3F p in pf)
 			{
-				zz.Points[a++] = new PolyLineItem(bb, 0);
+				pline.Points[a++] = new PolyLineItem(p, 0);
 			}
-			return zz;
+			return pline;
 		}
 		
-		#region Calc polyine from spline
+		#region Calc polyline from spline
 		
 		private double _CalcPolyArcSweep(Point2F p1, Point2F p2, Point2F pmid)
 		{

@@ -130,8 +130,7 @@ namespace gob
 				if((_Style & (uint)FontStyle.Italic) != 0) strings.Add("italic");
 				if((_Style & (uint)FontStyle.Strikeout) != 0) strings.Add("strikeout");
 				if((_Style & (uint)FontStyle.Underline) != 0) strings.Add("underline");
-				string ret = string.Join("+",(string[])strings.ToArray(typeof(string)));
-				return ret;
+				return string.Join("+",(string[])strings.ToArray(typeof(string)));
 			}
 			set
 			{
@@ -222,7 +221,7 @@ namespace gob
 					Family = GOBConfig.Defaults.DefaultFontFamily;
 				FontFamily ff = new FontFamily(Family);
 				// _Style holds FontStyle bits, so the cast maps straight across.
-				System.Drawing.FontStyle fstyle = (System.Drawing.FontStyle)(int)_Style;
+				System.Drawing.FontStyle fstyle = (System.Drawing.FontStyle)_Style;
 				// If the family lacks the requested style, fall back to the first available one in
 				// the fixed order regular, bold, italic, strikeout, underline.
 				if(!ff.IsStyleAvailable(fstyle))
@@ -257,7 +256,7 @@ namespace gob
 				using(System.Drawing.Font font = new System.Drawing.Font(Family,2048,fstyle,GraphicsUnit.Pixel))
 				{
 					float xpos = P1.X;
-					ArrayList xlat = new ArrayList();
+					ArrayList lineContours = new ArrayList();
 					// Lines are split on '\n' only; a trailing '\r' is skipped below, so "\r\n"
 					// text works too.
 					string[] lines = Text.Split(new Char[] {'\n'});
@@ -275,7 +274,7 @@ namespace gob
 					for(int i = 0; i < lines.Length; i++, cpos -= adv)
 					{
 						ArrayList o = new ArrayList();
-						xlat.Add(o);		// inner arraylist o ist temporary, will be added to set later
+						lineContours.Add(o);		// inner arraylist o is temporary, will be added to set later
 						xpos=P1.X;						// set alignment to left first
 						for (int l = 0; l < lines[i].Length; l++) 
 						{
@@ -301,7 +300,7 @@ namespace gob
 						}
 					}		
 					// Contours are flattened in line order into one list.
-					foreach(ArrayList o in xlat)
+					foreach(ArrayList o in lineContours)
 						foreach(Point3FArray pa in o)
 							set.Add(pa);
 				}
@@ -496,9 +495,9 @@ namespace gob
 
 							if(res > 0)
 							{
-								int polygonheaderoffset = System.Runtime.InteropServices.Marshal.SizeOf(typeof(TTPOLYGONHEADER));
-								int polygoncurveoffset = System.Runtime.InteropServices.Marshal.SizeOf(typeof(TTPOLYCURVEHEADER));
-								int pointfxoffset = System.Runtime.InteropServices.Marshal.SizeOf(typeof(POINTFX));
+								int polygonheadersize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(TTPOLYGONHEADER));
+								int polygoncurvesize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(TTPOLYCURVEHEADER));
+								int pointfxsize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(POINTFX));
 								// The buffer is a sequence of contours. Each starts with a
 								// TTPOLYGONHEADER whose cb counts the header and all its curve
 								// records.
@@ -513,8 +512,8 @@ namespace gob
 									pa.Add(new Point3F(cx * scale + xoffset,cy * scale + yoffset,0.0f));
 									int lastx = cx;
 									int lasty = cy;
-									int outer = o + polygonheader.cb;	// size of heater -> reach end of segment
-									o+=polygonheaderoffset;		// skip header
+									int outer = o + polygonheader.cb;	// size of header -> reach end of segment
+									o+=polygonheadersize;		// skip header
 									// Each curve record is a TTPOLYCURVEHEADER followed by cpfx
 									// POINTFX values. o advances past both.
 									while(o < outer)			// for all vectors in polygon
@@ -522,12 +521,12 @@ namespace gob
 										// this should always be a TTPOLYCURVEHEADER
 										// The curve header is followed within the memory block by (header.cpfx * POINTFX) 
 										TTPOLYCURVEHEADER header = (TTPOLYCURVEHEADER)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + o),typeof(TTPOLYCURVEHEADER));
-										o += polygoncurveoffset;
+										o += polygoncurvesize;
 										POINTFX[] apoints = new POINTFX[header.cpfx];		// holds vectors in memory block
 										for(int i = 0; i < header.cpfx; i++)
 										{
 											apoints[i] = (POINTFX)System.Runtime.InteropServices.Marshal.PtrToStructure(new IntPtr(ptr.ToInt64() + o),typeof(POINTFX));
-											o += pointfxoffset;
+											o += pointfxsize;
 										}
 										if(header.wType == TT_PRIM_LINE)	// PolyLine is basically a series of lines
 										{
