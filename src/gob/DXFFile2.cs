@@ -57,20 +57,20 @@ namespace gob
 		public bool ReadTextStream(TextReader tr, StringBuilder errs)
 		{
 			int NumLines = 0;
-			string lstrLine;
-			string rstrLine;
-			DXFSection ls = null;
-			DXFGroup lg = null;
-			DXFEnt le = null;
-			Stack lgs = new Stack ();
+			string codeLine;
+			string valueLine;
+			DXFSection section = null;
+			DXFGroup group = null;
+			DXFEnt ent = null;
+			Stack groupStack = new Stack ();
 
 			while (true)
 			{
-				lstrLine = tr.ReadLine();
-				if (lstrLine == null) break;
+				codeLine = tr.ReadLine();
+				if (codeLine == null) break;
 				NumLines++;
-				rstrLine = tr.ReadLine ();
-				if (rstrLine == null)
+				valueLine = tr.ReadLine ();
+				if (valueLine == null)
 				{
 					errs.AppendFormat("Line {0} : Unexpected end of file", NumLines);
 					break;
@@ -78,75 +78,75 @@ namespace gob
 				NumLines++;
 				try
 				{
-					le = DXFEnt.CreateNew(int.Parse(lstrLine), rstrLine, NumLines);
-					if (le.GroupCode == 0)
+					ent = DXFEnt.CreateNew(int.Parse(codeLine), valueLine, NumLines);
+					if (ent.GroupCode == 0)
 					{
-						if (le.Value.ToString().ToUpper() == "EOF") break;
+						if (ent.Value.ToString().ToUpper() == "EOF") break;
 					}
-					if (le.GetType().Equals(typeof(DXFSection)))
+					if (ent.GetType().Equals(typeof(DXFSection)))
 					{
-						if (ls != null)
+						if (section != null)
 						{
-							errs.AppendFormat("Line {0} : nested section detected", le.LineNumber);
+							errs.AppendFormat("Line {0} : nested section detected", ent.LineNumber);
 							return false;
 						}
-						ls = (DXFSection) le;
+						section = (DXFSection) ent;
 					}
 					else
 					{
-						if (ls == null)
+						if (section == null)
 						{
 							errs.AppendFormat("Line {0} : unexpected entity {1}:{2}",
-								le.LineNumber, le.GroupCode, le.Value.ToString());
+								ent.LineNumber, ent.GroupCode, ent.Value.ToString());
 						}
 						else
 						{
-							if (lg != null)
+							if (group != null)
 							{
-								if (lg.IsEndGroup(le))
+								if (group.IsEndGroup(ent))
 								{
-									lg = (DXFGroup) lgs.Pop();
-									if (lg != null)
+									group = (DXFGroup) groupStack.Pop();
+									if (group != null)
 									{
-										if (lg.IsEndGroup(le))
+										if (group.IsEndGroup(ent))
 										{
-											lg = (DXFGroup) lgs.Pop();
+											group = (DXFGroup) groupStack.Pop();
 										}
 									} 
 								}
 							}
-							if (ls.IsEndGroup(le))
+							if (section.IsEndGroup(ent))
 							{
-								if (ls.Name == string.Empty)
+								if (section.Name == string.Empty)
 								{
-									errs.AppendFormat("Line {0} : Section missing name", ls.LineNumber);
+									errs.AppendFormat("Line {0} : Section missing name", section.LineNumber);
 									return false;
 								}
-								if (Section.ContainsKey(ls.Name))
+								if (Section.ContainsKey(section.Name))
 								{
 									errs.AppendFormat("Line {0} : Duplicate section name",
-										ls.LineNumber);
+										section.LineNumber);
 									return false;
 								}
-								Section.Add(ls.Name, ls);
-								Sections.Add(ls);
-								ls = null;
+								Section.Add(section.Name, section);
+								Sections.Add(section);
+								section = null;
 							}
 							else
 							{
-								if (lg != null)
+								if (group != null)
 								{
-									lg.Entities.Add(le);
+									group.Entities.Add(ent);
 								}
 								else
 								{
-									ls.Entities.Add(le);
+									section.Entities.Add(ent);
 								}
 							}
-							if (le.IsGroup)
+							if (ent.IsGroup)
 							{
-								lgs.Push (lg);
-								lg = (DXFGroup) le;
+								groupStack.Push (group);
+								group = (DXFGroup) ent;
 							}
 						}
 					}
@@ -359,10 +359,10 @@ namespace gob
 					{
 						t.Rotate = a1;
 					}
-					string ed = ent.GetString (7);
-					if (ed != null)
+					string style = ent.GetString (7);
+					if (style != null)
 					{
-						ThisApplication.AddLogMessage (ed);
+						ThisApplication.AddLogMessage (style);
 					}
 					int align_h = ent.GetInteger (72, 0);
 					switch (align_h)
@@ -630,7 +630,7 @@ namespace gob
 					DXFSection s;
 					DXFVariable u;
 					float scale = 0;
-					int unitless;
+					int units;
 					int metric;
 
 					s = (DXFSection) Section["HEADER"];
@@ -640,8 +640,8 @@ namespace gob
 					u = (DXFVariable) s.FindGroup("$INSUNITS");
 					if (u != null)
 					{
-						unitless = u.GetInteger(70, 0);
-						switch (unitless)
+						units = u.GetInteger(70, 0);
+						switch (units)
 						{
 							case 1:
 								scale = 25.4f;
@@ -777,7 +777,7 @@ namespace gob
 		protected void WriteFloat(TextWriter tw, int groupcode, float value)
 		{
 			tw.WriteLine (string.Format ("{0,3}", groupcode));
-			tw.WriteLine (string.Format ("{0}", (value).ToString ("0.0############", CultureInfo.InvariantCulture)));
+			tw.WriteLine (value.ToString ("0.0############", CultureInfo.InvariantCulture));
 		}
 
 		protected void WriteInt(TextWriter tw, int groupcode, int value)
@@ -943,27 +943,27 @@ namespace gob
 		protected void WriteLAYERS(TextWriter tw)
 		{
 			// layer 0
-			int cl = 7;
+			int color = 7;
 			if (_gobfile.HasLayer ("0"))
 			{
-				cl = DXFColor.FindColor (_gobfile.Layers["0"].Color);
+				color = DXFColor.FindColor (_gobfile.Layers["0"].Color);
 				if (!_gobfile.Layers["0"].Visible)
 				{
-					cl = -cl;
+					color = -color;
 				}
 			}
-			WriteLayer (tw, "0", cl, "Continuous", 16);
+			WriteLayer (tw, "0", color, "Continuous", 16);
 
 			foreach (GOBLayer l in _gobfile.Layers)
 			{
 				if (l.Name != "0")
 				{
-					cl = DXFColor.FindColor (l.Color);
+					color = DXFColor.FindColor (l.Color);
 					if (!l.Visible)
 					{
-						cl = -cl;
+						color = -color;
 					}
-					WriteLayer(tw, l.Name, cl, "Continuous", Handle++);
+					WriteLayer(tw, l.Name, color, "Continuous", Handle++);
 				}
 			}
 		}

@@ -18,7 +18,7 @@ namespace gob
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.Container components = null;
-        protected GeometryToGCode _mop;
+        protected GeometryToGCode _generator;
         protected GeometryView _gview;
         public GeometryView GeometryView
         {
@@ -35,10 +35,10 @@ namespace gob
             InitializeComponent();
             // The dialog edits a copy made from the defaults, so those defaults change only when
             // the dialog closes with the box checked.
-            _mop = new GeometryToGCode(GOBConfig.Defaults.GeometryToGCode);
+            _generator = new GeometryToGCode(GOBConfig.Defaults.GeometryToGCode);
             this.bSetDefaults.Checked = GOBConfig.Defaults.UseGCodeUIDefaults;
 
-            Prop.SelectedObject = _mop;
+            Prop.SelectedObject = _generator;
         }
 
         /// <summary>
@@ -127,19 +127,19 @@ namespace gob
                 return;
             }
             // An empty output name is refused before any G-code is written.
-            if (_mop.OutFile.Length == 0)
+            if (_generator.OutFile.Length == 0)
             {
                 ThisApplication.MsgBox("No output filename specified!");
                 return;
             }
             // The steps must run in this order: set the document, start, header, selected
             // geometry, footer, then write.
-            _mop.GOBFile = _gview.GOBFile;
-            _mop.Start();
-            _mop.WriteHeader();
-            _mop.AddAllSelectedGeometry();
-            _mop.WriteFooter();
-            _mop.WriteFile();
+            _generator.GOBFile = _gview.GOBFile;
+            _generator.Start();
+            _generator.WriteHeader();
+            _generator.AddAllSelectedGeometry();
+            _generator.WriteFooter();
+            _generator.WriteFile();
             ThisApplication.MsgBox("Finished");
         }
 
@@ -149,7 +149,7 @@ namespace gob
             // overwrite the stored defaults.
             GOBConfig.Defaults.UseGCodeUIDefaults = this.bSetDefaults.Checked;
             if (this.bSetDefaults.Checked)
-                GOBConfig.Defaults.GeometryToGCode.Copy(this._mop);
+                GOBConfig.Defaults.GeometryToGCode.Copy(this._generator);
         }
     }
 }

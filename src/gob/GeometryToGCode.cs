@@ -628,16 +628,16 @@ namespace gob
 
       foreach(Point3F p in line.Points)
       {
-        float Zval;
+        float z;
         if(float.IsNaN(ZVal))
         {
-          Zval = p.Z;
+          z = p.Z;
         }
         else
         {
-          Zval = ZVal;
+          z = ZVal;
         }
-        AppendMove("G01", p.X, p.Y, Zval, CutFeedrate);
+        AppendMove("G01", p.X, p.Y, z, CutFeedrate);
       }
     }
 

@@ -19,27 +19,27 @@ namespace gob
 		public static NCOpCode ParseString( string s, StringBuilder errs, long linenum )
 		{
 			NCOpCode opcode;
-			string sup = s.ToUpper();
+			string upper = s.ToUpper();
 
-			opcode = NCOpCodeDrillPoint.ParseString( sup, errs, linenum );
+			opcode = NCOpCodeDrillPoint.ParseString( upper, errs, linenum );
 			if( opcode == null )
 			{
-				opcode = NCOpCodeHeaderStart.ParseString( sup, errs, linenum );
+				opcode = NCOpCodeHeaderStart.ParseString( upper, errs, linenum );
 				if( opcode == null )
 				{
-					opcode = NCOpCodeHeaderEnd.ParseString( sup, errs, linenum );
+					opcode = NCOpCodeHeaderEnd.ParseString( upper, errs, linenum );
 					if( opcode == null )
 					{
-						opcode = NCOpCodeUnits.ParseString( sup, errs, linenum );
+						opcode = NCOpCodeUnits.ParseString( upper, errs, linenum );
 						if( opcode == null )
 						{						
-							opcode = NCOpCodeToolDef.ParseString( sup, errs, linenum );
+							opcode = NCOpCodeToolDef.ParseString( upper, errs, linenum );
 							if( opcode == null )
 							{
-								opcode = NCOpCodeToolChange.ParseString( sup, errs, linenum );
+								opcode = NCOpCodeToolChange.ParseString( upper, errs, linenum );
 								if( opcode == null )
 								{
-									opcode = NCOpCodeProgramEnd.ParseString( sup, errs, linenum );
+									opcode = NCOpCodeProgramEnd.ParseString( upper, errs, linenum );
 								}
 							}
 						}
@@ -72,7 +72,7 @@ namespace gob
 	}
 
 	/// <summary>
-	/// XCNC Start of header code
+	/// Excellon start of header code
 	/// </summary>
 	public class NCOpCodeHeaderStart : NCOpCode
 	{
@@ -92,7 +92,7 @@ namespace gob
 	}
 
 	/// <summary>
-	/// XCNC End of header code
+	/// Excellon end of header code
 	/// </summary>
 	public class NCOpCodeHeaderEnd : NCOpCode
 	{
@@ -111,7 +111,7 @@ namespace gob
 		}
 	}
 
-	/// XCNC End of Program code
+	/// Excellon end of program code
 	public class NCOpCodeProgramEnd : NCOpCode
 	{
 		public NCOpCodeProgramEnd()

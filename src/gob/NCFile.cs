@@ -205,15 +205,15 @@ namespace gob {
 	/// </summary>
 	public class RTFParser {
 
-		private string m_s;
+		private string m_source;
 		private Hashtable m_xform;
 
-		private string m_t;
+		private string m_text;
 		private string m_cmd;
 		private bool m_incmd;
 
 		public RTFParser(string s) {
-			m_s=s;
+			m_source=s;
 			m_xform=new Hashtable();
 		}
 
@@ -235,7 +235,7 @@ namespace gob {
 			}
 
 			if(m_xform.ContainsKey(m_cmd)) {
-				m_t+=m_xform[m_cmd];
+				m_text+=m_xform[m_cmd];
 			}
 
 			m_cmd="";
@@ -248,29 +248,29 @@ namespace gob {
 			bool incomment=false;
 
 			m_incmd=false;
-			m_t="";
+			m_text="";
 			m_cmd="";
-			foreach( char c in m_s ) {
+			foreach( char c in m_source ) {
 				if(inescape) {
 					if(c=='\\') {
 						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
-								m_t+=c;
+								m_text+=c;
 							}
 						}
 					} else if (c=='{') {
 						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
-								m_t+=c;
+								m_text+=c;
 							}
 						}
 					} else if (c=='}') {
 						if(ingroup>0) {
 							OnCommand();
 							if(ingroup==1) {
-								m_t+=c;
+								m_text+=c;
 							}
 						}
 					} else if (char.IsLetter(c) || c=='|') {
@@ -281,7 +281,7 @@ namespace gob {
 				} else if (incomment && c!='}') {
 					// the closing brace ends the comment and its group in the switch below
 					if(ingroup==1) {
-						m_t+=c;
+						m_text+=c;
 					}
 				} else {
 					switch(c) {
@@ -326,13 +326,13 @@ namespace gob {
 									OnCommand();
 								}
 							} else if(ingroup==1) {
-								m_t+=c;
+								m_text+=c;
 							}
 							continue;
 					}
 				}
 			} // foreach
-			return m_t;
+			return m_text;
 		}
 	}
 }
