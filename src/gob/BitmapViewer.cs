@@ -20,7 +20,7 @@ namespace gob
         System.Windows.Forms.MainMenu mainMenu1;
         System.Windows.Forms.MenuItem mnuFile;
         System.Windows.Forms.MenuItem mnuFileOpen;
-        System.Windows.Forms.MenuItem menuItem1;
+        System.Windows.Forms.MenuItem mnuTools;
         System.Windows.Forms.MenuItem mnuToolsHeightMap;
         public GeometryView GeometryView;
         System.Drawing.Bitmap _bmp;
@@ -60,7 +60,7 @@ namespace gob
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.mnuFile = new System.Windows.Forms.MenuItem();
             this.mnuFileOpen = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.mnuTools = new System.Windows.Forms.MenuItem();
             this.mnuToolsHeightMap = new System.Windows.Forms.MenuItem();
             this.mnuToolsOptions = new System.Windows.Forms.MenuItem();
             this.SuspendLayout();
@@ -78,7 +78,7 @@ namespace gob
             // 
             this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.mnuFile,
-																					  this.menuItem1});
+																					  this.mnuTools});
             // 
             // mnuFile
             // 
@@ -94,11 +94,11 @@ namespace gob
             this.mnuFileOpen.Click += new System.EventHandler(mnuFileOpen_Click);
 
 
-            this.menuItem1.Index = 1;
-            this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.mnuTools.Index = 1;
+            this.mnuTools.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
                                                                                       this.mnuToolsHeightMap,
                                                                                       this.mnuToolsOptions});
-            this.menuItem1.Text = "Tools";
+            this.mnuTools.Text = "Tools";
             // 
             // mnuToolsHeightMap
             // 

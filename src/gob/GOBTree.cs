@@ -60,7 +60,7 @@ namespace gob
 			mi.Click += new EventHandler(this.CreateGCode_Click);
 
 			// catch right-mouse clicks
-			this.MouseUp += new MouseEventHandler(this.GOBTree_MouseDown);
+			this.MouseUp += new MouseEventHandler(this.GOBTree_MouseUp);
 			// catch keydown events
 			this.KeyDown += new KeyEventHandler(GOBTree_KeyDown);
 		}
@@ -251,7 +251,7 @@ namespace gob
 		}
 
 		// If a right click is registered
-		private void GOBTree_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void GOBTree_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Right)
 			{

@@ -26,7 +26,7 @@ namespace gob {
         protected float m_zoom;
         protected PointF m_offset;
         private MenuItem mnuTest;
-        private MenuItem menuItem1;
+        private MenuItem mnuTestSerialiseLayers;
         public RotationModes RotationMode;
         private bool _inRotate;
         private bool _inRubberRectangle;
@@ -87,7 +87,7 @@ namespace gob {
             this.mnuFile = new MenuItem();
             this.mnuFileOpen = new MenuItem();
             this.mnuTest = new MenuItem();
-            this.menuItem1 = new MenuItem();
+            this.mnuTestSerialiseLayers = new MenuItem();
             this.contextMenu1.MenuItems.AddRange(new MenuItem[] { this.mnuFile, this.mnuTest });
             this.mnuFile.Index = 0;
             this.mnuFile.MenuItems.AddRange(new MenuItem[] { this.mnuFileOpen });
@@ -96,13 +96,13 @@ namespace gob {
             this.mnuFileOpen.Text = "Open";
             this.mnuFileOpen.Click += new EventHandler(this.mnuFileOpen_Click);
             this.mnuTest.Index = 1;
-            this.mnuTest.MenuItems.AddRange(new MenuItem[] { this.menuItem1 });
+            this.mnuTest.MenuItems.AddRange(new MenuItem[] { this.mnuTestSerialiseLayers });
             this.mnuTest.Text = "Test";
-            this.menuItem1.Index = 0;
-            this.menuItem1.Text = "Serialise Layers";
-            this.menuItem1.Click += new EventHandler(this.menuItem1_Click);
+            this.mnuTestSerialiseLayers.Index = 0;
+            this.mnuTestSerialiseLayers.Text = "Serialise Layers";
+            this.mnuTestSerialiseLayers.Click += new EventHandler(this.mnuTestSerialiseLayers_Click);
             base.Name = "GeometryView";
-            base.Size = new Size(0x1e8, 0x184);
+            base.Size = new Size(488, 388);
             base.Resize += new EventHandler(this.GeometryView_Resize);
             base.Load += new EventHandler(this.GeometryView_Load);
             base.MouseUp += new MouseEventHandler(this.GeometryView_MouseUp);
@@ -114,8 +114,8 @@ namespace gob {
         private void GeometryView_Resize(object sender, EventArgs e) {
             // Model origin is kept at the centre of the client area, so resizing re-centres the
             // view without changing zoom or rotation.
-            this.m_offset.X = ((float) base.ClientRectangle.Width) / 2f;
-            this.m_offset.Y = ((float) base.ClientRectangle.Height) / 2f;
+            this.m_offset.X = base.ClientRectangle.Width / 2f;
+            this.m_offset.Y = base.ClientRectangle.Height / 2f;
             base.Invalidate();
         }
         private void mnuFileOpen_Click(object sender, EventArgs e) {
@@ -152,7 +152,7 @@ namespace gob {
                 // GetKeyState sets its top bit while the key is down; after the arithmetic shift
                 // by 16 bits, a nonzero result means the key is held. ALT_Left mode needs Alt with
                 // the left button, and Left_Middle mode needs the middle button already down.
-                if ((((GetKeyState(Keys.Menu) >> 0x10) != 0) && (this.RotationMode == RotationModes.ALT_Left)) || ((this.RotationMode == RotationModes.Left_Middle) && ((Control.MouseButtons & MouseButtons.Middle) != MouseButtons.None))) {
+                if ((((GetKeyState(Keys.Menu) >> 16) != 0) && (this.RotationMode == RotationModes.ALT_Left)) || ((this.RotationMode == RotationModes.Left_Middle) && ((Control.MouseButtons & MouseButtons.Middle) != MouseButtons.None))) {
                     this._inRotate = true;
                     base.Capture = true;
                     this.m_mouse.X = e.X;
@@ -160,7 +160,7 @@ namespace gob {
                 } else if (this.m_GOBFile != null) {
                     // Without Ctrl, the click replaces the selection; with Ctrl, it toggles one
                     // shape within the current selection.
-                    if ((GetKeyState(Keys.ControlKey) >> 0x10) == 0) {
+                    if ((GetKeyState(Keys.ControlKey) >> 16) == 0) {
                         this.ClearSelections();
                     }
                     GOBPrimitive primitiveAtPoint = this.m_GOBFile.GetPrimitiveAtPoint(e.X, e.Y, this);
@@ -233,12 +233,12 @@ namespace gob {
                 this.DrawRubberRectangle(this._mouseDown, pt);
             } else {
                 if ((e.Button & MouseButtons.Left) != MouseButtons.None) {
-                    if ((base.Capture && ((GetKeyState(Keys.Menu) >> 0x10) != 0)) && (this.RotationMode == RotationModes.ALT_Left) || ((this.RotationMode == RotationModes.Left_Middle) && this._inRotate)) {
+                    if ((base.Capture && ((GetKeyState(Keys.Menu) >> 16) != 0)) && (this.RotationMode == RotationModes.ALT_Left) || ((this.RotationMode == RotationModes.Left_Middle) && this._inRotate)) {
                         // Angles are in radians: a 400-pixel drag gives a half turn. For example,
                         // moving 100 px to the right adds 0.785 rad about Y. Horizontal drag turns
                         // about Y, and vertical drag turns about X.
-                        float angle = (((float) (e.X - this.m_mouse.X)) / 400f) * 3.1415927f;
-                        float angleX = (((float) (e.Y - this.m_mouse.Y)) / 400f) * 3.1415927f;
+                        float angle = ((e.X - this.m_mouse.X) / 400f) * (float) Math.PI;
+                        float angleX = ((e.Y - this.m_mouse.Y) / 400f) * (float) Math.PI;
                         this.m_mouse.X = e.X;
                         this.m_mouse.Y = e.Y;
                         this.XFormMatrix.RotX(angleX);
@@ -252,7 +252,7 @@ namespace gob {
                     // geometry follows the cursor. The Y term is negated because screen Y grows
                     // downward. For example, with zoom 4 and Scale 1, a 40 px drag moves the model
                     // 10 units.
-                    this.XFormMatrix.Translate(((float) (e.X - this.m_mouse.X)) / (this.m_zoom * this.m_GOBFile.Scale), ((float) -(e.Y - this.m_mouse.Y)) / (this.m_zoom * this.m_GOBFile.Scale), 0f);
+                    this.XFormMatrix.Translate((e.X - this.m_mouse.X) / (this.m_zoom * this.m_GOBFile.Scale), -(e.Y - this.m_mouse.Y) / (this.m_zoom * this.m_GOBFile.Scale), 0f);
                     this.m_mouse.X = e.X;
                     this.m_mouse.Y = e.Y;
                     base.Invalidate();
@@ -309,15 +309,13 @@ namespace gob {
             return new PointF((p.X - this.m_offset.X) / (this.m_zoom * this.m_GOBFile.Scale), (p.Y - this.m_offset.Y) / -(this.m_zoom * this.m_GOBFile.Scale));
         }
         public void ResetTranslations() {
-            IntPtr hwnd = new IntPtr();
-            hwnd = base.Handle;
-            using (Graphics graphics = Graphics.FromHwnd(hwnd)) {
+            using (Graphics graphics = Graphics.FromHwnd(base.Handle)) {
                 // Pixels per millimetre at the device DPI. For example, 96 DPI gives about 3.78,
                 // so one model unit at Scale 1 shows as 1 mm.
-                this.m_zoom = ((float) graphics.DpiX) / 25.4f;
+                this.m_zoom = graphics.DpiX / 25.4f;
             }
-            this.m_offset.X = ((float) base.ClientRectangle.Width) / 2f;
-            this.m_offset.Y = ((float) base.ClientRectangle.Height) / 2f;
+            this.m_offset.X = base.ClientRectangle.Width / 2f;
+            this.m_offset.Y = base.ClientRectangle.Height / 2f;
             // A new matrix discards any rotation and pan.
             this.XFormMatrix = new Matrix4x4F();
         }
@@ -430,7 +428,7 @@ namespace gob {
             } catch {
             }
         }
-        private void menuItem1_Click(object sender, EventArgs e) {
+        private void mnuTestSerialiseLayers_Click(object sender, EventArgs e) {
             XmlSerializer serializer = new XmlSerializer(typeof(GOBLayerList));
             using (TextWriter writer = new StreamWriter(@"S:\cambam\layers.xml")) {
                 serializer.Serialize(writer, this.m_GOBFile.Layers);
@@ -451,11 +449,9 @@ namespace gob {
                     float dx = max.X - min.X;
                     float dy = max.Y - min.Y;
                     if ((dx != 0f) && (dy != 0f)) {
-                        IntPtr hwnd = new IntPtr();
-                        hwnd = base.Handle;
-                        using (Graphics.FromHwnd(hwnd)) {
-                            float scaleX = ((float) base.ClientRectangle.Width) / dx;
-                            float scaleY = ((float) base.ClientRectangle.Height) / dy;
+                        using (Graphics.FromHwnd(base.Handle)) {
+                            float scaleX = base.ClientRectangle.Width / dx;
+                            float scaleY = base.ClientRectangle.Height / dy;
                             this.m_zoom = Math.Min(scaleX, scaleY);
                             // The 0.9 factor leaves a 10% margin. For example, a 400×300 view with
                             // extents of 200×100 gives min(2,3)×0.9 = 1.8.
@@ -481,13 +477,13 @@ namespace gob {
             }
             // SelectFade dims the axis lines while a selection exists. For example, a fade of 30
             // gives a red of 255×30/100 = 76. A pen width of 0 always draws one pixel wide.
-            using (Pen pen = new Pen(Color.FromArgb((0xff * fade) / 100, 0, 0), 0f)) {
+            using (Pen pen = new Pen(Color.FromArgb((255 * fade) / 100, 0, 0), 0f)) {
                 g.DrawLine(pen, points[0], points[1]);
             }
-            using (Pen pen2 = new Pen(Color.FromArgb(0, (0xff * fade) / 100, 0), 0f)) {
+            using (Pen pen2 = new Pen(Color.FromArgb(0, (255 * fade) / 100, 0), 0f)) {
                 g.DrawLine(pen2, points[2], points[3]);
             }
-            using (Pen pen3 = new Pen(Color.FromArgb(0, 0, (0xff * fade) / 100), 0f)) {
+            using (Pen pen3 = new Pen(Color.FromArgb(0, 0, (255 * fade) / 100), 0f)) {
                 g.DrawLine(pen3, points[4], points[5]);
             }
         }
@@ -543,7 +539,7 @@ namespace gob {
                     graphics.FillRectangle(brush, 0, 0, cx, cy);
                     // The larger ratio is used so the export fills the target size. When the
                     // aspect ratios differ, part of the view is cut off on the other axis.
-                    float scale = Math.Max(((float) cx) / ((float) clientRectangle.Width), ((float) cy) / ((float) clientRectangle.Height));
+                    float scale = Math.Max(((float) cx) / clientRectangle.Width, ((float) cy) / clientRectangle.Height);
                     this.DoPaint(graphics, scale);
                     image.Save(filename);
                 }
@@ -588,7 +584,7 @@ namespace gob {
         private void GeometryView_DoubleClick(object sender, EventArgs e) {
             // A double-click with Alt held, or with the middle button down, resets the view and
             // then fits the geometry.
-            if (((GetKeyState(Keys.Menu) >> 0x10) != 0) || ((Control.MouseButtons & MouseButtons.Middle) == MouseButtons.Middle)) {
+            if (((GetKeyState(Keys.Menu) >> 16) != 0) || ((Control.MouseButtons & MouseButtons.Middle) == MouseButtons.Middle)) {
                 this.ResetTranslations();
                 this.ZoomToFit();
                 base.Invalidate();

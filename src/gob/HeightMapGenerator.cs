@@ -151,7 +151,7 @@ namespace gob
 			float imgX, imgY, imgZ;
 			// Even rows run left to right and odd rows right to left, so the whole map is one
 			// continuous polyline with no return moves.
-			int Backwards = 0;
+			int row = 0;
 			i = _bmp.Width;
 
 			Point3FArray Points = new Point3FArray();
@@ -160,7 +160,7 @@ namespace gob
 			{
 				imgY = ((float)y / (float)_bmp.Height) * YSz;
 
-				if( Backwards % 2 == 0 )
+				if( row % 2 == 0 )
 				{
 					i = 0; // jump back backup to first point in row
 					while (i < _bmp.Width)
@@ -208,7 +208,7 @@ namespace gob
 					}
 				}
 
-				Backwards++;
+				row++;
 			}
 			GOBPrimitive prim = new GOBLine( Points );
 			// Storing the ID lets the next run with ClearPrevious remove this line.
