@@ -30,7 +30,7 @@ namespace gob
 		private System.ComponentModel.Container components = null;
 
 
-		private RichTextBox m_Parent = null;
+		private RichTextBox m_Document = null;
 
 		private int m_istart;
 		private int m_imatches;
@@ -56,7 +56,7 @@ namespace gob
 
 		public FindDialog (System.Windows.Forms.RichTextBox parent) : this()
 		{
-			m_Parent = parent;
+			m_Document = parent;
 			this.Owner = ThisApplication.TopWindow;
 		}
 
@@ -280,7 +280,7 @@ namespace gob
 
 		public void FindFirst()
 		{
-			FindFirst(m_Parent.SelectionStart);
+			FindFirst(m_Document.SelectionStart);
 		}
 
 		public void FindFirst(int startpos)
@@ -332,7 +332,7 @@ namespace gob
 			// The owner window is activated before focusing the editor so that the selection made
 			// by FindNext is shown in an active window.
 			this.Owner.Activate();
-			m_Parent.Focus();
+			m_Document.Focus();
 
 			FindNext();
 		}
@@ -343,13 +343,13 @@ namespace gob
 				return;
 
 			// past the end, as after an empty match at the end, there is nothing more to find
-			m_Match = m_istart > m_Parent.Text.Length ? Match.Empty : m_regex.Match(m_Parent.Text, m_istart);
+			m_Match = m_istart > m_Document.Text.Length ? Match.Empty : m_regex.Match(m_Document.Text, m_istart);
 			
 			if (m_Match.Success)
 			{
 				m_imatches++;
 
-				m_Parent.Select(m_Match.Index, m_Match.Length);
+				m_Document.Select(m_Match.Index, m_Match.Length);
 				// an empty match, such as an end of line, moves the next search on by one
 				m_istart = m_Match.Index + Math.Max(m_Match.Length, 1);
 			}
@@ -414,7 +414,7 @@ namespace gob
 
 		private void HideMe()
 		{
-			m_Parent.Focus();
+			m_Document.Focus();
 			this.Visible = false;
 		}
 
@@ -538,12 +538,12 @@ namespace gob
 		{
 			get
 			{
-				return m_Parent;
+				return m_Document;
 			}
 			set
 			{
 				// This throws if the value is not a RichTextBox.
-				m_Parent = (RichTextBox)value;
+				m_Document = (RichTextBox)value;
 				ResetFind();
 				FindWhat.Focus();
 			}
@@ -573,8 +573,8 @@ namespace gob
 				// next search start at 13, and one more after an empty match.
 				m_istart = m_Match.Index + s.Length + (m_Match.Length == 0 ? 1 : 0);
 				// the found match is replaced, wherever the caret has moved since
-				m_Parent.Select(m_Match.Index, m_Match.Length);
-				m_Parent.SelectedText = s;
+				m_Document.Select(m_Match.Index, m_Match.Length);
+				m_Document.SelectedText = s;
 
 				FindNext();
 			}

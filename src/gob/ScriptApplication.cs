@@ -47,7 +47,7 @@ namespace gob
 			DateTime now = DateTime.Now;
 
 			// wait for ms milliseconds before returning
-			while( ((TimeSpan)(DateTime.Now - now)).TotalMilliseconds < ms )
+			while( (DateTime.Now - now).TotalMilliseconds < ms )
 			{
 				System.Windows.Forms.Application.DoEvents();
 			}

@@ -299,7 +299,7 @@ namespace gob {
 				if (!CheckGOBFileType(te.ScriptLanguage)) {
 					return ;
 				}
-				// Make sure a layer exsists
+				// Make sure a layer exists
 				if (GeometryView.GOBFile.Layers.Count==0) {
 					GeometryView.GOBFile.CreateLayer("Default");
 					// The automatic layer alone should not count as an unsaved change.
@@ -399,20 +399,20 @@ namespace gob {
 		}
 		
 		public TextEdit NewScript(ScriptLanguages lang) {
-			TextEdit nd=new TextEdit();
-			nd.Dock=DockStyle.Fill;
-			nd.DetectUrls=false;
-			nd.ScriptLanguage=lang;
+			TextEdit editor=new TextEdit();
+			editor.Dock=DockStyle.Fill;
+			editor.DetectUrls=false;
+			editor.ScriptLanguage=lang;
 			// The caption is taken before any file is opened into the editor.
-			TabPage tp=new TabPage(((IDataEdit)nd).Caption);
-			tp.Controls.Add(nd);
+			TabPage tp=new TabPage(((IDataEdit)editor).Caption);
+			tp.Controls.Add(editor);
 			Tabs.TabPages.Add(tp);
 			Tabs.SelectedTab=tp;
-			nd.Focus();
+			editor.Focus();
 			// The result is ignored, so opening a GCode or Excellon tab can already replace the
 			// geometry file.
 			CheckGOBFileType(lang);
-			return nd;
+			return editor;
 		}
 		
 		public TextEdit NewJavascript() {
@@ -436,14 +436,14 @@ namespace gob {
 		}
 		
 		public TextEdit OpenFile(ScriptLanguages lang) {
-			OpenFileDialog opd=new OpenFileDialog();
-			opd.Filter=OpenFileFilter;
+			OpenFileDialog dialog=new OpenFileDialog();
+			dialog.Filter=OpenFileFilter;
 			// An empty default extension means nothing is appended to a typed name.
-			opd.DefaultExt=string.Empty;
-			if(opd.ShowDialog()!=DialogResult.OK) {
+			dialog.DefaultExt=string.Empty;
+			if(dialog.ShowDialog()!=DialogResult.OK) {
 				return null;
 			}
-			return OpenFile(opd.FileName, lang);
+			return OpenFile(dialog.FileName, lang);
 		}
 		
 		public TextEdit OpenFile(string filename) {
@@ -451,11 +451,11 @@ namespace gob {
 		}
 		
 		public TextEdit OpenFile(string filename, ScriptLanguages lang) {
-			TextEdit s=NewScript((lang == ScriptLanguages.Unspecified) ? DetermineScriptLanguage(filename) : lang);
-			if(s != null) {
-				s.Open(filename);
+			TextEdit editor=NewScript((lang == ScriptLanguages.Unspecified) ? DetermineScriptLanguage(filename) : lang);
+			if(editor != null) {
+				editor.Open(filename);
 			}
-			return s;
+			return editor;
 		}
 		
 		/// <summary>

@@ -26,7 +26,7 @@ namespace gob
 		public GeometryView GeometryView;
 		public GOBTree GOBTree;
 		public ScriptLanguages ScriptLanguage;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem mnuFileNewVBScript;
 
 		/// <summary>
 		/// Required designer variable.
@@ -79,7 +79,7 @@ namespace gob
 			this.mnuFileSaveAs = new System.Windows.Forms.MenuItem();
 			this.mnuTools = new System.Windows.Forms.MenuItem();
 			this.mnuToolsCompile = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.mnuFileNewVBScript = new System.Windows.Forms.MenuItem();
 			this.SuspendLayout();
 			// 
 			// CodeText
@@ -124,7 +124,7 @@ namespace gob
 			this.mnuFileNew.Index = 0;
 			this.mnuFileNew.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					   this.mnuFileNewJScript,
-																					   this.menuItem1,
+																					   this.mnuFileNewVBScript,
 																					   this.mnuFileNewGCode,
 																					   this.mnuFileNewGeometry});
 			this.mnuFileNew.Text = "&New";
@@ -184,10 +184,10 @@ namespace gob
 			this.mnuToolsCompile.Text = "Compile (F5)";
 			this.mnuToolsCompile.Click += new System.EventHandler(this.mnuToolsCompile_Click);
 			// 
-			// menuItem1
+			// mnuFileNewVBScript
 			// 
-			this.menuItem1.Index = 1;
-			this.menuItem1.Text = "VBScript";
+			this.mnuFileNewVBScript.Index = 1;
+			this.mnuFileNewVBScript.Text = "VBScript";
 			// 
 			// ScriptView
 			// 
@@ -719,7 +719,7 @@ namespace gob
 			if (maxbrightness == 0)
 				maxbrightness = 1;
 			float ptx, pty, ptz;
-			int iDirection = 0;
+			int row = 0;
 			// A reverse row starts from size.X, so its first sample is the column one step in from
 			// the edge.
 			x = size.X;
@@ -728,7 +728,7 @@ namespace gob
 			{
 				pty = (float)y / (float)size.Y * YSize;
 				pPixel = PixelAt(0, y);
-				if (iDirection % 2 == 0)
+				if (row % 2 == 0)
 				{
 					for (x = 0; x < size.X; x += xstep)
 					{
@@ -754,7 +754,7 @@ namespace gob
 						pts.Add(new Point3F(ptx, YSize - pty, ptz));
 					}
 				}
-				iDirection++;
+				row++;
 			}
 			// The target document is cleared, so any existing geometry is replaced by the single
 			// height-map layer.
@@ -794,62 +794,62 @@ namespace gob
 				m_Engine.Name = "VBScriptHostEngine" + DateTime.Now.Ticks.ToString();
 				m_Engine.RootNamespace = rootnamespace;
 
-				m_Engine.SetOption("fast", (object)false);
-				m_Engine.SetOption("autoRef", (object)true);
-				m_Engine.SetOption("strict", (object)false);
+				m_Engine.SetOption("fast", false);
+				m_Engine.SetOption("autoRef", true);
+				m_Engine.SetOption("strict", false);
 				m_Engine.GenerateDebugInfo = true;
 
 				m_Items = m_Engine.Items;
-				Microsoft.Vsa.IVsaReferenceItem i1 =
+				Microsoft.Vsa.IVsaReferenceItem systemReference =
 					(Microsoft.Vsa.IVsaReferenceItem)m_Items.CreateItem(
 					"system.dll",
 					Microsoft.Vsa.VsaItemType.Reference,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i1.AssemblyName = "system.dll";
+				systemReference.AssemblyName = "system.dll";
 
-				Microsoft.Vsa.IVsaReferenceItem i2 =
+				Microsoft.Vsa.IVsaReferenceItem mscorlibReference =
 					(Microsoft.Vsa.IVsaReferenceItem)m_Items.CreateItem(
 					"mscorlib.dll",
 					Microsoft.Vsa.VsaItemType.Reference,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i2.AssemblyName = "mscorlib.dll";
+				mscorlibReference.AssemblyName = "mscorlib.dll";
 				Assembly a = Assembly.GetExecutingAssembly();
-				Microsoft.Vsa.IVsaReferenceItem i3 =
+				Microsoft.Vsa.IVsaReferenceItem gobReference =
 					(Microsoft.Vsa.IVsaReferenceItem)m_Items.CreateItem(
 					a.Location,
 					Microsoft.Vsa.VsaItemType.Reference,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i3.AssemblyName = a.Location;
+				gobReference.AssemblyName = a.Location;
 
 
-				Microsoft.Vsa.IVsaGlobalItem i4 =
+				Microsoft.Vsa.IVsaGlobalItem appItem =
 					(Microsoft.Vsa.IVsaGlobalItem)m_Items.CreateItem(
 					"app",
 					Microsoft.Vsa.VsaItemType.AppGlobal,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i4.TypeString = "gob.ScriptApplication";
+				appItem.TypeString = "gob.ScriptApplication";
 
 
-				Microsoft.Vsa.IVsaGlobalItem i5 =
+				Microsoft.Vsa.IVsaGlobalItem docItem =
 					(Microsoft.Vsa.IVsaGlobalItem)m_Items.CreateItem(
 					"doc",
 					Microsoft.Vsa.VsaItemType.AppGlobal,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i5.TypeString = "gob.GOBFile";
+				docItem.TypeString = "gob.GOBFile";
 
 
-				Microsoft.Vsa.IVsaGlobalItem i6 =
+				Microsoft.Vsa.IVsaGlobalItem viewItem =
 					(Microsoft.Vsa.IVsaGlobalItem)m_Items.CreateItem(
 					"view",
 					Microsoft.Vsa.VsaItemType.AppGlobal,
 					Microsoft.Vsa.VsaItemFlag.None);
 
-				i6.TypeString = "gob.GeometryView";
+				viewItem.TypeString = "gob.GeometryView";
 
 				m_code =
 					(Microsoft.Vsa.IVsaCodeItem)m_Items.CreateItem(
@@ -871,13 +871,13 @@ namespace gob
 		}
 		public void AddReference(string dllname, string name)
 		{
-			Microsoft.Vsa.IVsaReferenceItem i =
+			Microsoft.Vsa.IVsaReferenceItem reference =
 				(Microsoft.Vsa.IVsaReferenceItem)m_Items.CreateItem(
 				dllname,
 				Microsoft.Vsa.VsaItemType.Reference,
 				Microsoft.Vsa.VsaItemFlag.None);
 
-			i.AssemblyName = name;
+			reference.AssemblyName = name;
 		}
 		public void AddReference(string dllname)
 		{
@@ -898,7 +898,7 @@ namespace gob
 				MethodInfo method = typ.GetMethod("main");
 				// main is found by its exact name with no arguments. The type lookup ignores case,
 				// but GetMethod does not.
-				object oRet = method.Invoke(this, null);
+				method.Invoke(this, null);
 				// Dispose all objects
 				m_Engine.Reset();
 
@@ -925,8 +925,7 @@ namespace gob
 
 			try
 			{
-				bool ok = m_Engine.Compile();
-				return ok;
+				return m_Engine.Compile();
 			}
 			catch (System.Exception e)
 			{

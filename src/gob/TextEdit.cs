@@ -317,8 +317,7 @@ namespace gob
 			try {
 				using (FileStream fs = new FileStream(m_Filename, FileMode.Create, FileAccess.Write))
 				using (StreamWriter sw = new StreamWriter(fs)) {
-					int nLength = this.Text.Length;
-					sw.Write(this.Text.ToCharArray(), 0, nLength);
+					sw.Write(this.Text.ToCharArray(), 0, this.Text.Length);
 					sw.Close();
 				}
             } catch ( Exception e ) {
@@ -400,8 +399,8 @@ namespace gob
         {
             DSGenericPropertyGrid pg = new DSGenericPropertyGrid();
             pg.SelectedObject = m_TextStyle;
-            ControlWrapper edcw = new ControlWrapper(pg);
-            edcw.ShowDialog(this);
+            ControlWrapper wrapper = new ControlWrapper(pg);
+            wrapper.ShowDialog(this);
 
             this.BackColor = m_TextStyle.BackgroundColor;
             this.ForeColor = m_TextStyle.FontColor;
@@ -479,7 +478,7 @@ namespace gob
         }
         #endregion Keyboard Events
 
-        #region Indention Events and Functions
+        #region Indentation Events and Functions
         private void TextEdit_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyData == (Keys.Control | Keys.OemSemicolon)) {
@@ -523,7 +522,7 @@ namespace gob
 
             this.SelectedText = selection;
             this.SelectionStart = start;
-            this.SelectionLength = selection.Length - 0;
+            this.SelectionLength = selection.Length;
         }
 
         public void UnindentSelection()
@@ -579,7 +578,7 @@ namespace gob
             this.SelectionStart = start;
             this.SelectionLength = selection.Length;
         }
-        #endregion Intentation Events and Functions
+        #endregion Indentation Events and Functions
 
         #region DragDrop Events
         void TextEdit_DragEnter(object sender, DragEventArgs e)

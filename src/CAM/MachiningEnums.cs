@@ -1,8 +1,3 @@
-using Microsoft.JScript;
-using Microsoft.Vsa;
-using System.Windows.Forms;
-using Geom;
-
 namespace CAM
 {
 	public enum MillingDirectionOptions
